@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+
+namespace AppTrainer.Elements
+{
+    /// <summary>
+    /// Plain WebView subclass.
+    /// </summary>
+    public class TransparentWebView : WebView
+    {
+        public TransparentWebView()
+        {
+        }
+    }
+}

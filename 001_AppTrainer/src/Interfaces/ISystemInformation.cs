@@ -1,0 +1,11 @@
+namespace AppTrainer.Interfaces
+{
+	public interface ISystemInformation
+	{
+		/// <summary>
+		/// Both values are read-only strings, even VersionCode.
+		/// </summary>
+		string VersionName { get; }
+		string VersionCode { get; }
+	}
+}
