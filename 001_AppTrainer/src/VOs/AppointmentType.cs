@@ -8,6 +8,7 @@ namespace AppTrainer.VOs
 		InstructorDate,
 		Event,
 		SingleAppointment,
-		PracticalTrainingUnit
+		PracticalTrainingUnit,
+		None
 	}
 }

@@ -22,5 +22,14 @@ namespace AppTrainer.VOs
         Scheduled = 2,
         [Description("undefined")]
         Undefined = 6,
+        /// <summary>
+        /// Second name for Unconfirmed: an unconfirmed event can be confirmed.
+        /// </summary>
+        [Description("unconfirmed")]
+        Confirmable = Unconfirmed,
+        [Description("in progress")]
+        InProgress = 7,
+        [Description("regular")]
+        Regular = 8,
     }
 }

@@ -1,0 +1,9 @@
+namespace AppTrainer.VOs
+{
+    /// <summary>
+    /// Participant of a single appointment.
+    /// </summary>
+    public class StudentSingleAppointment : StudentBase
+    {
+    }
+}
