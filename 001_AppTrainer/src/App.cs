@@ -2,7 +2,6 @@ using System.Globalization;
 
 using Acr.UserDialogs;
 
-using AppTrainer.ButtonStyle;
 using AppTrainer.Configuration;
 using AppTrainer.Controls;
 using AppTrainer.Helpers;

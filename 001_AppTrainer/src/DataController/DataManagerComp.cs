@@ -9,7 +9,6 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Akavache;
-using AppTrainer.Controls.Services;
 using AppTrainer.Core.DataControllerCore;
 using AppTrainer.Helpers;
 using AppTrainer.Interfaces;

@@ -3,7 +3,6 @@
 using AppTrainer.Controls;
 using AppTrainer.Tools;
 using AppTrainer.Interfaces;
-using AppTrainer.ServiceWrapper;
 using System;
 using System.Linq.Expressions;
 using System.Net.Http;

@@ -6,7 +6,6 @@ using AppTrainer.Controls;
 using AppTrainer.DataController;
 using AppTrainer.Elements.Buttons;
 using AppTrainer.Elements.Inputs;
-using AppTrainer.Elements.Lists;
 using AppTrainer.Exceptions;
 using AppTrainer.Interfaces;
 using AppTrainer.Localization;

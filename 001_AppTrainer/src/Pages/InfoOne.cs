@@ -25,7 +25,7 @@ namespace AppTrainer.Pages
             // Hooked up before any child exists, but the handler touches icon, sep and root, so
             // they must all be assigned before the view is first sized.
             SizeChanged += InfoOne_SizeChanged;
-            SetAppThemeColor(
+            this.SetAppThemeColor(
                 BackgroundColorProperty,
                 Color.FromHex(App.AppConfiguration.AppStyle.LightMode.StandardColors.Background.Main),
                 Color.FromHex(App.AppConfiguration.AppStyle.DarkMode.StandardColors.Background.Main)

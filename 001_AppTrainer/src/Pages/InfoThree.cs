@@ -26,7 +26,7 @@ namespace AppTrainer.Pages
             StyleId = "info_page_three";
             AutomationId = "info_page_three";
 
-            SetAppThemeColor(
+            this.SetAppThemeColor(
                 BackgroundColorProperty,
                 Color.FromHex(App.AppConfiguration.AppStyle.LightMode.StandardColors.Background.Main),
                 Color.FromHex(App.AppConfiguration.AppStyle.DarkMode.StandardColors.Background.Main)

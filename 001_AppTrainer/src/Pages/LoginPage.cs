@@ -56,7 +56,7 @@ namespace AppTrainer.Pages
             StyleId = "login_page";
             AutomationId = "login_page";
 
-            SetAppThemeColor(BackgroundColorProperty, Color.FromHex(App.AppConfiguration.AppStyle.LightMode.StandardColors.Background.Primary), Color.FromHex(App.AppConfiguration.AppStyle.DarkMode.StandardColors.Background.Primary));
+            this.SetAppThemeColor(BackgroundColorProperty, Color.FromHex(App.AppConfiguration.AppStyle.LightMode.StandardColors.Background.Primary), Color.FromHex(App.AppConfiguration.AppStyle.DarkMode.StandardColors.Background.Primary));
 
             // Remove the navbar
             NavigationPage.SetHasNavigationBar(this, false);

@@ -12,11 +12,8 @@ using System.Reactive.Linq;
 using System.Reactive.Concurrency;
 using AppTrainer.Helpers;
 using AppTrainer.Localization;
-using AppTrainer.Services;
 using Syncfusion.ListView.XForms.Control;
-using AppTrainer.CustomRenderer;
 using Newtonsoft.Json;
-using AppTrainer.Services.Offline;
 using Acr.UserDialogs;
 
 namespace AppTrainer.Pages

@@ -16,6 +16,7 @@ using Plugin.Permissions.Abstractions;
 using Syncfusion.XForms.AvatarView;
 using AppTrainer.Tools;
 using System.Threading.Tasks;
+using Xamarin.Forms.Xaml;
 
 namespace AppTrainer.Pages
 {

@@ -3,10 +3,6 @@ using AppTrainer.VOs;
 using System;
 using Xamarin.Forms;
 using Syncfusion.SfCalendar.XForms;
-using AppTrainer.Core.Services.Http;
-using AppTrainer.Core.Services.Identity;
-using AppTrainer.Core.Packages.Messages;
-using AppTrainer.Core.Packages.Summary;
 using System.Linq;
 using Xamarin.Essentials;
 using Syncfusion.SfNumericUpDown.XForms;
@@ -15,8 +11,6 @@ using Syncfusion.SfPullToRefresh.XForms;
 using Syncfusion.XForms.PopupLayout;
 using AppTrainer.Controls;
 using Syncfusion.XForms.Accordion;
-using AppTrainer.Tools.Filebrowser;
-using AppTrainer.Elements.Controls;
 using Syncfusion.XForms.Graphics;
 using Syncfusion.XForms.Border;
 using AppTrainer.Tools;
@@ -25,7 +19,6 @@ using AppTrainer.DataController;
 using AppTrainer.Localization;
 using Microsoft.AppCenter.Crashes;
 using AppTrainer.Helpers;
-using AppTrainer.Models;
 using Syncfusion.XForms.AvatarView;
 
 namespace AppTrainer.Pages
@@ -60,7 +53,7 @@ namespace AppTrainer.Pages
             AutomationId = "profile_page";
 
             Title = AppResources.MyProfile;
-            SetAppThemeColor(BackgroundColorProperty,
+            this.SetAppThemeColor(BackgroundColorProperty,
             Color.FromHex(App.AppConfiguration.AppStyle.LightMode.StandardColors.Background.Main),
             Color.FromHex(App.AppConfiguration.AppStyle.DarkMode.StandardColors.Background.Main));
 

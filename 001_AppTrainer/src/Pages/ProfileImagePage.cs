@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
-using AppTrainer.Configuration.Models;
 using AppTrainer.Controls;
 using AppTrainer.DataController;
 using AppTrainer.Elements;

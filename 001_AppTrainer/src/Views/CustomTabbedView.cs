@@ -2,7 +2,6 @@ using System;
 using AppTrainer.CustomControls;
 using AppTrainer.Helpers;
 using AppTrainer.Pages;
-using AppTrainer.StreamHelpers;
 using AppTrainer.VOs;
 using Xamarin.Essentials;
 using Xamarin.Forms;

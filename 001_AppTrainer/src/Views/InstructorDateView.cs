@@ -12,7 +12,6 @@ using AppTrainer.Helpers;
 using AppTrainer.Interfaces;
 using AppTrainer.Localization;
 using AppTrainer.Pages.PopUps;
-using AppTrainer.Rest;
 using AppTrainer.VOs;
 using Microsoft.AppCenter.Crashes;
 using Syncfusion.DataSource;

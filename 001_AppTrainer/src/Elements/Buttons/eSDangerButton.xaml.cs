@@ -87,7 +87,7 @@ namespace AppTrainer.Elements.Buttons
                 Color.FromHex(App.AppConfiguration.AppStyle.DarkMode.StandardColors.Background.Primary));
             // The host view gets the same background so no differently coloured edge shows around
             // the button.
-            SetAppThemeColor(BackgroundColorProperty,
+            this.SetAppThemeColor(BackgroundColorProperty,
                 Color.FromHex(App.AppConfiguration.AppStyle.LightMode.StandardColors.Background.Primary),
                 Color.FromHex(App.AppConfiguration.AppStyle.DarkMode.StandardColors.Background.Primary));
 

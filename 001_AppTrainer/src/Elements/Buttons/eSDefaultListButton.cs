@@ -1,6 +1,5 @@
 namespace AppTrainer.Elements.Buttons
 {
-    using App;
     using Syncfusion.XForms.Buttons;
     using System.Windows.Input;
     using Xamarin.Forms;

@@ -5,29 +5,20 @@ using AppTrainer.DataController;
 using AppTrainer.Helpers;
 using AppTrainer.VOs;
 using AppTrainer.Controls;
-using AppTrainer.Services;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using AppTrainer.Localization;
-using AppTrainer.Pages.Appointment.Event;
-using AppTrainer.Pages.Contact;
 using Syncfusion.SfPullToRefresh.XForms;
 using Newtonsoft.Json;
 using System.Net.Http;
-using AppTrainer.Pages.SearchContact;
 using Syncfusion.XForms.PopupLayout;
 using AppTrainer.Interfaces;
 using Syncfusion.XForms.Buttons;
 using Syncfusion.XForms.TextInputLayout;
-using AppTrainer.Pages.Appointment.Event.Timer;
-using AppTrainer.Pages.Appointment.Event.Mood;
-using AppTrainer.Pages.Appointment.Event.SafetyTalk;
-using AppTrainer.Pages.Appointment.Event.SafetyConcern;
 using Syncfusion.ListView.XForms;
 using Xamarin.Essentials;
 using ZXing.Net.Mobile.Forms;
 using AppTrainer.Tools;
-using AppTrainer.Configuration.Models.AppStyle;
 using Microsoft.AppCenter.Crashes;
 
 namespace AppTrainer.Pages.Appointment
@@ -37,21 +28,9 @@ namespace AppTrainer.Pages.Appointment
     /// </summary>
     public partial class AppointmentDetailPageEvent : ContentPage
     {
-        AppTrainer.VOs.Event _currentEvent;
 
         #region Page events
 
-        SfPullToRefresh pullToRefresh;
-        SfPopupLayout popupLayoutQRCodeScan;
-        ZXingScannerView scanner;
-
-        Guid eventId;
-
-        RowDefinition studentsRow;
-        Grid mainGrid;
-        Grid pullableContent;
-        bool isScanning;
-        GridLength heightGridHint;
 
         /// <summary>
         /// Popup Layout for QRCode scanning in event

@@ -1,16 +1,11 @@
 using System;
 using System.Collections.Generic;
-using AppTrainer.Controls.CustomRenderer;
 using AppTrainer.DataController;
 using AppTrainer.Elements.Buttons;
-using AppTrainer.Elements.Labels;
-using AppTrainer.Elements.Lists;
-using AppTrainer.Elements.PopupView;
 using AppTrainer.Helpers;
 using AppTrainer.Interfaces;
 using AppTrainer.Localization;
 using AppTrainer.Pages.Events;
-using AppTrainer.Service.ServiceBL;
 using AppTrainer.Tools;
 using AppTrainer.VOs;
 using Microsoft.AppCenter.Crashes;
@@ -22,7 +17,6 @@ using Syncfusion.XForms.PopupLayout;
 using Syncfusion.XForms.TextInputLayout;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using ErrorSeverity = AppTrainer.Elements.PopupView.ErrorSeverity;
 
 namespace AppTrainer.Pages.Appointment
 {

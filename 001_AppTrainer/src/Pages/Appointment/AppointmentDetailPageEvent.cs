@@ -1,16 +1,8 @@
-using AppNameSpace.Configuration;
 using AppTrainer.Configuration;
 using AppTrainer.Interfaces;
 using AppTrainer.Localization;
-using AppTrainer.Pages.Content;
-using AppTrainer.Pages.PopUpContent;
-using AppTrainer.Pages.User;
-using AppTrainer.Services.Event;
-using AppTrainer.Services.Subscription;
 using AppTrainer.Tools;
-using AppTrainer.Tools.Abstract;
 using AppTrainer.VOs;
-using AppTrainer.VOs.Reports;
 using CarouselView.FormsPlugin.Abstractions;
 using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json;

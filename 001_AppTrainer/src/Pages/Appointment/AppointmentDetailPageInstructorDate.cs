@@ -3,7 +3,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Threading.Tasks;
 using AppTrainer.Configuration;
 using AppTrainer.Controls;
-using AppTrainer.Controls.Agenda;
 using AppTrainer.DataController;
 using AppTrainer.Interfaces;
 using AppTrainer.Localization;

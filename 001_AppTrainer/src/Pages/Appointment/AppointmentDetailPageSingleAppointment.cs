@@ -2,8 +2,6 @@ using System;
 using Xamarin.Forms;
 using Syncfusion.ListView.XForms;
 using AppTrainer.VOs;
-using AppTrainer.Services.Storage.Controller;
-using AppTrainer.Services.Storage.Storage;
 using Syncfusion.XForms.AvatarView;
 using System.Threading.Tasks;
 using Xamarin.Essentials;

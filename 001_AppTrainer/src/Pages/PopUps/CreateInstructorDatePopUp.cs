@@ -939,7 +939,7 @@ namespace AppTrainer.Pages.PopUps
             }
         }
 
-        private void RepetitionComboBox_ValueChanged(object sender, ValueChangedEventArgs e)
+        private void RepetitionComboBox_ValueChanged(object sender, Syncfusion.XForms.ComboBox.ValueChangedEventArgs e)
         {
             valuesChanged = true;
         }
@@ -969,7 +969,7 @@ namespace AppTrainer.Pages.PopUps
                 valuesChanged = true;
             }
         }
-        private void RepeatComboBox_ValueChanged(object sender, ValueChangedEventArgs e)
+        private void RepeatComboBox_ValueChanged(object sender, Syncfusion.XForms.ComboBox.ValueChangedEventArgs e)
         {
             // The first ValueChanged is skipped for the dirty flag, so the initial selection of
             // "never" does not count as a user change. Later changes do mark the entry as changed.

@@ -1,0 +1,4 @@
+namespace AppTrainer.Controls
+{
+    public enum SeparatorOrientation { Horizontal, Vertical }
+}
