@@ -1,0 +1,429 @@
+// Phone stand-in: the screen model. Lists what is visible on the top page as numbered items and does what a finger
+// would (tap, type, back, answer an alert). Used by the console loop (Program) and by the tests alike.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+
+namespace AppTrainer.Host
+{
+    /// <summary>One numbered line of the screen: Kind is title, toolbar, label, entry, editor, button, tap, switch,
+    /// check, picker, date, time, row, alert, sheet, answer or overlay; Element is the Xamarin.Forms object behind it.</summary>
+    public sealed class ScreenItem
+    {
+        public int Number { get; internal set; }
+        public string Kind { get; internal set; }
+        public string Text { get; internal set; }
+        public object Element { get; internal set; }
+        internal Action OnTap;
+
+        public bool Tappable => OnTap != null;
+
+        public override string ToString() => $"{Number,3} {Kind}: {Text}";
+    }
+
+    public sealed class Screen
+    {
+        static readonly FieldInfo IsFocusedKey = typeof(VisualElement).GetField("IsFocusedPropertyKey", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+
+        /// <summary>Extra lines drawn above the app (e.g. open progress dialogs); set by whoever owns them.</summary>
+        public static Func<IEnumerable<string>> Overlays;
+
+        readonly List<object> _dialogs = new List<object>();
+        readonly HashSet<Page> _shown = new HashSet<Page>();
+        List<ScreenItem> _items = new List<ScreenItem>();
+
+        public Screen(Platform platform)
+        {
+            Platform = platform;
+            MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (p, a) => _dialogs.Add(a));
+            MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (p, a) => _dialogs.Add(a));
+        }
+
+        public Platform Platform { get; }
+
+        public IReadOnlyList<ScreenItem> Items => _items;
+
+        /// <summary>The page on top: the current page inside the top modal page, else inside MainPage.</summary>
+        public Page Page => VisiblePages().LastOrDefault();
+
+        /// <summary>The open alert (AlertArguments) or action sheet (ActionSheetArguments), or null.</summary>
+        public object Dialog => _dialogs.FirstOrDefault();
+
+        public ScreenItem this[int number] => _items.FirstOrDefault(i => i.Number == number) ?? throw new ArgumentException($"no item {number} on the screen:\n{this}");
+
+        public override string ToString() => string.Join("\n", _items);
+
+        /// <summary>The first item whose text contains text (case-insensitive), preferring tappable items and exact matches.</summary>
+        public ScreenItem Find(string text)
+        {
+            return _items.Where(i => i.Text != null && i.Text.Contains(text, StringComparison.OrdinalIgnoreCase))
+                .OrderByDescending(i => string.Equals(i.Text, text, StringComparison.OrdinalIgnoreCase))
+                .ThenByDescending(i => i.Tappable)
+                .FirstOrDefault();
+        }
+
+        public bool Shows(string text) => Find(text) != null;
+
+        ScreenItem Get(string text) => Find(text) ?? throw new ArgumentException($"'{text}' is not on the screen:\n{this}");
+
+        public void Tap(int number) => Tap(this[number]);
+
+        public void Tap(string text) => Tap(Get(text));
+
+        public void Type(int number, string text) => Type(this[number], text);
+
+        public void Type(string find, string text) => Type(Get(find), text);
+
+        void Tap(ScreenItem item)
+        {
+            if (item.OnTap == null)
+                throw new InvalidOperationException($"item {item} cannot be tapped");
+            item.OnTap();
+            WaitIdle();
+        }
+
+        /// <summary>Types into an entry/editor (focus, text, Completed, unfocus) or picks a picker item / date / time.</summary>
+        void Type(ScreenItem item, string text)
+        {
+            switch (item.Element)
+            {
+                case InputView input:
+                    Focus(input, true);
+                    input.Text = text;
+                    (input as Entry)?.SendCompleted();
+                    (input as Editor)?.SendCompleted();
+                    Focus(input, false);
+                    break;
+                case Picker picker:
+                    var names = PickerNames(picker);
+                    int index = names.FindIndex(n => string.Equals(n, text, StringComparison.OrdinalIgnoreCase));
+                    picker.SelectedIndex = index >= 0 ? index : throw new ArgumentException($"'{text}' is not one of: {string.Join(", ", names)}");
+                    break;
+                case DatePicker datePicker:
+                    datePicker.Date = DateTime.Parse(text, CultureInfo.CurrentCulture).Date;
+                    break;
+                case TimePicker timePicker:
+                    timePicker.Time = TimeSpan.Parse(text, CultureInfo.InvariantCulture);
+                    break;
+                default:
+                    throw new InvalidOperationException($"item {item} does not take text");
+            }
+            WaitIdle();
+        }
+
+        static void Focus(VisualElement element, bool focused)
+        {
+            if (IsFocusedKey?.GetValue(null) is BindablePropertyKey key)
+                element.SetValueFromRenderer(key, focused);
+        }
+
+        /// <summary>The hardware back button: closes an open dialog, else asks the top page, else pops the modal page.</summary>
+        public void Back()
+        {
+            if (Dialog != null)
+            {
+                Close(null);
+            }
+            else
+            {
+                var app = Application.Current;
+                var modal = app.MainPage.Navigation.ModalStack.LastOrDefault();
+                if (!(modal ?? app.MainPage).SendBackButtonPressed())
+                {
+                    if (modal != null)
+                        app.MainPage.Navigation.PopModalAsync();
+                    else
+                        Services.Record("back on the first page: the app would go to the background");
+                }
+            }
+            WaitIdle();
+        }
+
+        /// <summary>Answers the open alert (by its accept or cancel text) or action sheet (by one of its buttons).</summary>
+        public void Answer(string text)
+        {
+            object dialog = Dialog ?? throw new InvalidOperationException("no alert is open");
+            var choices = DialogButtons(dialog).ToList();
+            string choice = choices.FirstOrDefault(c => string.Equals(c, text, StringComparison.OrdinalIgnoreCase))
+                ?? throw new ArgumentException($"'{text}' is not one of: {string.Join(", ", choices)}");
+            Close(choice);
+            WaitIdle();
+        }
+
+        void Close(string choice)
+        {
+            object dialog = _dialogs[0];
+            _dialogs.RemoveAt(0);
+            if (dialog is AlertArguments alert)
+                alert.SetResult(choice != null && choice == alert.Accept);
+            else
+                ((ActionSheetArguments)dialog).SetResult(choice ?? ((ActionSheetArguments)dialog).Cancel);
+        }
+
+        static IEnumerable<string> DialogButtons(object dialog)
+        {
+            if (dialog is AlertArguments alert)
+                return new[] { alert.Accept, alert.Cancel }.Where(b => b != null);
+            var sheet = (ActionSheetArguments)dialog;
+            return new[] { sheet.Destruction }.Concat(sheet.Buttons ?? Enumerable.Empty<string>()).Append(sheet.Cancel).Where(b => b != null);
+        }
+
+        /// <summary>Runs the UI queue until it is idle: nothing queued, nothing posted for ~200 ms, and no async handler
+        /// still running (unless an alert waits for an answer or nothing happened for a second); at most maxMilliseconds.</summary>
+        public void WaitIdle(int maxMilliseconds = 15000)
+        {
+            var dispatcher = Platform.Dispatcher;
+            long end = Environment.TickCount64 + maxMilliseconds;
+            while (true)
+            {
+                Platform.RunUntilIdle();
+                ShowPages();
+                long quiet = Environment.TickCount64 - dispatcher.LastPostTicks;
+                bool settled = dispatcher.PendingOperations <= 0 || Dialog != null || quiet >= 1000;
+                if (!dispatcher.HasPending && quiet >= 200 && settled || Environment.TickCount64 > end)
+                    break;
+                Thread.Sleep(10);
+            }
+            Refresh();
+        }
+
+        /// <summary>What a platform does for the pages it shows: enables them (so pending alerts are sent), lays the
+        /// root out at phone size, and sends Appearing / Disappearing as pages come and go.</summary>
+        void ShowPages()
+        {
+            for (int round = 0; round < 10; round++)
+            {
+                var visible = VisiblePages().ToList();
+                var app = Application.Current;
+                if (app?.MainPage != null)
+                    app.MainPage.IsPlatformEnabled = true;
+                var gone = _shown.Where(p => !visible.Contains(p)).ToList();
+                var added = visible.Where(p => !_shown.Contains(p)).ToList();
+                if (gone.Count == 0 && added.Count == 0)
+                    return;
+                foreach (var page in gone)
+                {
+                    _shown.Remove(page);
+                    page.SendDisappearing();
+                }
+                foreach (var page in added)
+                {
+                    _shown.Add(page);
+                    page.IsPlatformEnabled = true;
+                }
+                var root = visible.FirstOrDefault();
+                if (root != null && (root.Width != Platform.ScreenWidth || root.Height != Platform.ScreenHeight))
+                    root.Layout(new Rectangle(0, 0, Platform.ScreenWidth, Platform.ScreenHeight));
+                foreach (var page in added)
+                    page.SendAppearing();
+                Platform.RunUntilIdle();
+            }
+        }
+
+        static IEnumerable<Page> VisiblePages()
+        {
+            var app = Application.Current;
+            if (app?.MainPage == null)
+                return Enumerable.Empty<Page>();
+            return PageChain(app.MainPage.Navigation.ModalStack.LastOrDefault() ?? app.MainPage);
+        }
+
+        static IEnumerable<Page> PageChain(Page page)
+        {
+            while (page != null)
+            {
+                yield return page;
+                if (page is FlyoutPage flyout)
+                {
+                    if (flyout.IsPresented)
+                        yield return flyout.Flyout;
+                    page = flyout.Detail;
+                }
+                else
+                {
+                    page = (page as IPageContainer<Page>)?.CurrentPage;
+                }
+            }
+        }
+
+        /// <summary>Reads the screen again (WaitIdle does this).</summary>
+        public void Refresh()
+        {
+            var items = new List<ScreenItem>();
+            foreach (string line in Overlays?.Invoke() ?? Enumerable.Empty<string>())
+                items.Add(new ScreenItem { Kind = "overlay", Text = line });
+            if (Dialog != null)
+            {
+                object dialog = Dialog;
+                items.Add(dialog is AlertArguments a
+                    ? new ScreenItem { Kind = "alert", Text = a.Title + (string.IsNullOrEmpty(a.Message) ? "" : " - " + a.Message), Element = a }
+                    : new ScreenItem { Kind = "sheet", Text = ((ActionSheetArguments)dialog).Title, Element = dialog });
+                foreach (string button in DialogButtons(dialog))
+                    items.Add(new ScreenItem { Kind = "answer", Text = button, Element = dialog, OnTap = () => Answer(button) });
+            }
+            var pages = VisiblePages().ToList();
+            var top = pages.LastOrDefault();
+            if (top != null)
+            {
+                string title = pages.Select(p => p.Title).LastOrDefault(t => !string.IsNullOrEmpty(t));
+                items.Add(new ScreenItem { Kind = "title", Text = title ?? "", Element = top });
+                foreach (var tool in pages.SelectMany(p => p.ToolbarItems).Distinct())
+                    items.Add(new ScreenItem { Kind = "toolbar", Text = tool.Text ?? tool.IconImageSource?.ToString(), Element = tool, OnTap = () => ((IMenuItemController)tool).Activate() });
+                foreach (var page in pages.Where(p => !(p is IPageContainer<Page>) && !(p is FlyoutPage)))
+                    Walk(page, items, null);
+            }
+            for (int i = 0; i < items.Count; i++)
+                items[i].Number = i + 1;
+            _items = items;
+        }
+
+        /// <summary>Lists e and what is inside it. Labels inside a tappable view or a list row become part of its text.</summary>
+        static void Walk(Element e, List<ScreenItem> items, ScreenItem owner)
+        {
+            if (e is VisualElement ve && !ve.IsVisible)
+                return;
+            ScreenItem item = Describe(e);
+            Action tap = e is View view ? Tapper(view) : null;
+            if (tap != null && (item == null || item.Kind == "label"))
+            {
+                item = new ScreenItem { Kind = "tap", Text = item?.Text ?? "", Element = e, OnTap = tap };
+            }
+            else if (tap != null && item.OnTap == null)
+            {
+                item.OnTap = tap;
+            }
+            else if (item?.Kind == "label" && owner != null)
+            {
+                owner.Text = string.IsNullOrEmpty(owner.Text) ? item.Text : owner.Text + " | " + item.Text;
+                return;
+            }
+            if (item != null)
+                items.Add(item);
+            if (e is ListView list)
+            {
+                WalkRows(list, items);
+                return;
+            }
+            if (item?.Kind == "switch" || item?.Kind == "check" || e is InputView || e is Picker)
+                return;
+            var inner = item?.Kind == "tap" || item?.Kind == "button" ? item : owner;
+            foreach (var child in ((IElementController)e).LogicalChildren.ToList())
+                Walk(child, items, inner);
+        }
+
+        static ScreenItem Describe(Element e)
+        {
+            switch (e)
+            {
+                case Label label:
+                    string text = label.Text ?? (label.FormattedText == null ? null : string.Concat(label.FormattedText.Spans.Select(s => s.Text)));
+                    return string.IsNullOrWhiteSpace(text) ? null : new ScreenItem { Kind = "label", Text = text, Element = e };
+                case Entry entry:
+                    return new ScreenItem { Kind = "entry", Text = Shown(entry.Text, entry.Placeholder, entry.IsPassword), Element = e };
+                case Editor editor:
+                    return new ScreenItem { Kind = "editor", Text = Shown(editor.Text, editor.Placeholder, false), Element = e };
+                case Button button:
+                    return new ScreenItem { Kind = "button", Text = button.Text ?? button.ImageSource?.ToString() ?? "", Element = e, OnTap = button.SendClicked };
+                case ImageButton imageButton:
+                    return new ScreenItem { Kind = "button", Text = imageButton.Source?.ToString() ?? "", Element = e, OnTap = imageButton.SendClicked };
+                case Switch sw:
+                    return new ScreenItem { Kind = "switch", Text = sw.IsToggled ? "on" : "off", Element = e, OnTap = () => sw.IsToggled = !sw.IsToggled };
+                case CheckBox check:
+                    return new ScreenItem { Kind = "check", Text = check.IsChecked ? "[x]" : "[ ]", Element = e, OnTap = () => check.IsChecked = !check.IsChecked };
+                case Picker picker:
+                    return new ScreenItem { Kind = "picker", Text = $"{(picker.SelectedIndex >= 0 ? PickerNames(picker)[picker.SelectedIndex] : "(" + picker.Title + ")")} of {string.Join(", ", PickerNames(picker))}", Element = e };
+                case DatePicker date:
+                    return new ScreenItem { Kind = "date", Text = date.Date.ToString(string.IsNullOrEmpty(date.Format) ? "d" : date.Format, CultureInfo.CurrentCulture), Element = e };
+                case TimePicker time:
+                    return new ScreenItem { Kind = "time", Text = time.Time.ToString(@"hh\:mm", CultureInfo.InvariantCulture), Element = e };
+            }
+            return DescribeStandIn(e);
+        }
+
+        /// <summary>Third-party stand-ins that are not built from Xamarin.Forms buttons or switches: a public
+        /// SendClicked() makes a button, a bool IsOn / IsChecked property a switch / check box.</summary>
+        static ScreenItem DescribeStandIn(Element e)
+        {
+            System.Type type = e.GetType();
+            if (type.Namespace?.StartsWith("Xamarin.Forms", StringComparison.Ordinal) == true)
+                return null;
+            string text = type.GetProperty("Text")?.GetValue(e) as string;
+            MethodInfo send = type.GetMethod("SendClicked", System.Type.EmptyTypes);
+            if (send != null)
+                return new ScreenItem { Kind = "button", Text = text ?? "", Element = e, OnTap = () => send.Invoke(e, null) };
+            foreach (string name in new[] { "IsOn", "IsChecked" })
+            {
+                PropertyInfo property = type.GetProperty(name);
+                if (property?.PropertyType == typeof(bool?) || property?.PropertyType == typeof(bool))
+                {
+                    bool on = property.GetValue(e) as bool? == true;
+                    string state = name == "IsOn" ? (on ? "on" : "off") : (on ? "[x]" : "[ ]");
+                    return new ScreenItem { Kind = name == "IsOn" ? "switch" : "check", Text = text == null ? state : state + " " + text, Element = e, OnTap = () => property.SetValue(e, !on) };
+                }
+            }
+            return null;
+        }
+
+        static string Shown(string text, string placeholder, bool password)
+        {
+            if (string.IsNullOrEmpty(text))
+                return "(" + placeholder + ")";
+            return password ? new string('*', text.Length) : text;
+        }
+
+        static List<string> PickerNames(Picker picker) => picker.Items.ToList();
+
+        /// <summary>What a finger on the view runs: its TapGestureRecognizers (Command and Tapped).</summary>
+        static Action Tapper(View view)
+        {
+            var taps = view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList();
+            if (taps.Count == 0)
+                return null;
+            return () => taps.ForEach(t => t.SendTapped(view));
+        }
+
+        static void WalkRows(ListView list, List<ScreenItem> items)
+        {
+            var cells = list.TemplatedItems;
+            if (list.IsGroupingEnabled)
+            {
+                for (int g = 0; g < cells.Count; g++)
+                {
+                    var group = ((ITemplatedItemsList<Cell>)cells).GetGroup(g);
+                    for (int i = 0; i < group.Count; i++)
+                        AddRow(list, group[i], items, g, i);
+                }
+            }
+            else
+            {
+                for (int i = 0; i < cells.Count; i++)
+                    AddRow(list, cells[i], items, -1, i);
+            }
+        }
+
+        static void AddRow(ListView list, Cell cell, List<ScreenItem> items, int group, int index)
+        {
+            var row = new ScreenItem { Kind = "row", Text = "", Element = cell };
+            row.OnTap = () =>
+            {
+                if (group < 0)
+                    list.NotifyRowTapped(index, cell);
+                else
+                    list.NotifyRowTapped(group, index, cell);
+            };
+            items.Add(row);
+            if (cell is TextCell textCell)
+                row.Text = textCell.Text + (string.IsNullOrEmpty(textCell.Detail) ? "" : " | " + textCell.Detail);
+            else if (cell is ViewCell viewCell && viewCell.View != null)
+                Walk(viewCell.View, items, row);
+        }
+    }
+}
