@@ -61,10 +61,10 @@ namespace AppTrainer.Host
 
         public override string ToString() => string.Join("\n", _items);
 
-        /// <summary>The first item whose text contains text (case-insensitive), preferring tappable items and exact matches.</summary>
+        /// <summary>The first item whose "kind: text" contains text (case-insensitive), preferring exact text matches, then tappable items.</summary>
         public ScreenItem Find(string text)
         {
-            return _items.Where(i => i.Text != null && i.Text.Contains(text, StringComparison.OrdinalIgnoreCase))
+            return _items.Where(i => (i.Kind + ": " + i.Text).Contains(text, StringComparison.OrdinalIgnoreCase))
                 .OrderByDescending(i => string.Equals(i.Text, text, StringComparison.OrdinalIgnoreCase))
                 .ThenByDescending(i => i.Tappable)
                 .FirstOrDefault();

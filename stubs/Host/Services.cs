@@ -73,7 +73,7 @@ namespace AppTrainer.Host
         public async Task<string> SaveFile(byte[] fileData, string fileName)
         {
             string path = GetFullPath(fileName);
-            await File.WriteAllBytesAsync(path, fileData);
+            await File.WriteAllBytesAsync(path, fileData).ConfigureAwait(false);
             return path;
         }
 
