@@ -130,12 +130,16 @@ namespace Syncfusion.XForms.PopupLayout
             var box = new StackLayout
             {
                 Spacing = 0,
-                BackgroundColor = view.BackgroundColor != Color.Default ? view.BackgroundColor : BackgroundColor,
                 HorizontalOptions = fullScreen ? LayoutOptions.Fill : LayoutOptions.Center,
-                VerticalOptions = fullScreen ? LayoutOptions.Fill : LayoutOptions.Center,
-                WidthRequest = fullScreen ? -1 : view.WidthRequest,
-                HeightRequest = fullScreen ? -1 : view.HeightRequest
+                VerticalOptions = fullScreen ? LayoutOptions.Fill : LayoutOptions.Center
             };
+            // Colour and size follow the popup while it is open (callers change them after Show).
+            box.SetBinding(BackgroundColorProperty, new Binding(nameof(BackgroundColor), source: view.BackgroundColor != Color.Default ? (object)view : this));
+            if (!fullScreen)
+            {
+                box.SetBinding(WidthRequestProperty, new Binding(nameof(WidthRequest), source: view));
+                box.SetBinding(HeightRequestProperty, new Binding(nameof(HeightRequest), source: view));
+            }
             if (view.ShowHeader || view.ShowCloseButton)
             {
                 var header = new Grid { HeightRequest = view.HeaderHeight, IsVisible = view.ShowHeader };
