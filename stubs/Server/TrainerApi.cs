@@ -252,10 +252,9 @@ namespace AppTrainer.Server
             auth.MapGet("/instructor-dates/{id:guid}", (HttpContext context, Guid id) =>
             {
                 var series = FindSeries(context, id, out var day);
-                // A series id without a day gives the next occurrence.
-                var date = day.HasValue
-                    ? series?.OccurrenceOn(day.Value)
-                    : series?.Occurrences(DateTime.Today, DateTime.Today.AddYears(2)).Select(o => o.Date).FirstOrDefault();
+                // A series id, or a key whose day the series no longer has, gives the next occurrence.
+                var date = (day.HasValue ? series?.OccurrenceOn(day.Value) : null)
+                    ?? series?.Occurrences(DateTime.Today, DateTime.Today.AddYears(2)).Select(o => o.Date).FirstOrDefault();
                 return date == null ? NotFound("instructor date") : Results.Json(date);
             });
             async Task<Dictionary<string, string>> ReadForm(HttpRequest request) => request.HasFormContentType
