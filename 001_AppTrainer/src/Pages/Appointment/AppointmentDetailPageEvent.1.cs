@@ -1,0 +1,188 @@
+using System;
+using AppTrainer.Localization;
+using AppTrainer.VOs;
+using Syncfusion.XForms.Buttons;
+using Xamarin.Forms;
+
+namespace AppTrainer.Pages.Appointment
+{
+    public partial class AppointmentDetailPageEvent : ContentPage
+    {
+        /// <summary>
+        /// The state requested by each segment, in segment order. "Confirmed" requests pending, as
+        /// the participation pop-up does, so the participant list opens next; questionable is sent
+        /// as negotiation, canceled as rejected.
+        /// </summary>
+        static readonly States[] stateSegments = { States.pending, States.negotation, States.rejected };
+
+        /// <summary>
+        /// Date and time block, with the room below a short separator when the event has one.
+        /// LoadData fills the labels.
+        /// </summary>
+        private Grid GetDetails()
+        {
+            Grid detailGrid = new Grid { Margin = new Thickness(0, 5, 0, 0), Padding = new Thickness(20, 15, 10, 15) };
+            detailGrid.SetAppThemeColor(BackgroundColorProperty,
+                Color.FromHex(App.AppConfiguration.AppStyle.LightMode.StandardColors.Background.Primary),
+                Color.FromHex(App.AppConfiguration.AppStyle.DarkMode.StandardColors.Background.Primary));
+
+            Grid innerGrid = new Grid
+            {
+                BackgroundColor = Color.Transparent,
+                VerticalOptions = LayoutOptions.CenterAndExpand,
+                HorizontalOptions = LayoutOptions.CenterAndExpand,
+                RowDefinitions =
+                {
+                    new RowDefinition { Height = GridLength.Auto },
+                    new RowDefinition { Height = GridLength.Auto }
+                }
+            };
+
+            date = new Label
+            {
+                StyleId = "appointment_event_date",
+                AutomationId = "appointment_event_date",
+                HorizontalTextAlignment = TextAlignment.Center,
+                FontSize = Device.GetNamedSize(NamedSize.Large, typeof(Label))
+            };
+            date.SetAppThemeColor(Label.TextColorProperty,
+                Color.FromHex(App.AppConfiguration.AppStyle.LightMode.StandardColors.Text.Primary),
+                Color.FromHex(App.AppConfiguration.AppStyle.DarkMode.StandardColors.Text.Primary));
+
+            timespan = new Label
+            {
+                StyleId = "appointment_event_timespan",
+                AutomationId = "appointment_event_timespan",
+                HorizontalTextAlignment = TextAlignment.Center,
+                FontSize = Device.GetNamedSize(NamedSize.Large, typeof(Label)),
+                Margin = new Thickness(0, -6, 0, 0)
+            };
+            timespan.SetAppThemeColor(Label.TextColorProperty,
+                Color.FromHex(App.AppConfiguration.AppStyle.LightMode.StandardColors.Text.Primary),
+                Color.FromHex(App.AppConfiguration.AppStyle.DarkMode.StandardColors.Text.Primary));
+
+            BoxView separator = new BoxView { HeightRequest = 2, WidthRequest = 2, Margin = new Thickness(100, 0, 100, 8) };
+            separator.SetAppThemeColor(BoxView.ColorProperty,
+                Color.FromHex(App.AppConfiguration.AppStyle.LightMode.StandardColors.Separators.Dark),
+                Color.FromHex(App.AppConfiguration.AppStyle.DarkMode.StandardColors.Separators.Dark));
+
+            room = new Label
+            {
+                StyleId = "appointment_event_room",
+                AutomationId = "appointment_event_room",
+                HorizontalTextAlignment = TextAlignment.Center,
+                FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
+                MaxLines = 1,
+                LineBreakMode = LineBreakMode.TailTruncation,
+                Margin = new Thickness(0, Device.RuntimePlatform == Device.Android ? -12 : -8, 0, 0)
+            };
+            room.SetAppThemeColor(Label.TextColorProperty,
+                Color.FromHex(App.AppConfiguration.AppStyle.LightMode.StandardColors.Text.Primary),
+                Color.FromHex(App.AppConfiguration.AppStyle.DarkMode.StandardColors.Text.Primary));
+
+            innerGrid.Children.Add(date, 0, 0);
+            innerGrid.Children.Add(timespan, 0, 1);
+            // The content is rebuilt on every refresh, so the room row follows the current event.
+            if (!String.IsNullOrEmpty(_currentEvent.RoomDescription))
+            {
+                innerGrid.Children.Add(separator, 0, 2);
+                innerGrid.Children.Add(room, 0, 3);
+            }
+            detailGrid.Children.Add(innerGrid, 0, 0);
+
+            return detailGrid;
+        }
+
+        /// <summary>
+        /// State block: the current state and one segment per state it can be changed to. A tapped
+        /// segment becomes the control's selection and opens the confirmation pop-up; Save there
+        /// sends newState, Cancel and close reset it and the selection.
+        /// </summary>
+        private Grid GetState()
+        {
+            Grid stateGrid = new Grid
+            {
+                Margin = new Thickness(0, 5, 0, 0),
+                Padding = new Thickness(20, 15, 10, 15),
+                RowDefinitions =
+                {
+                    new RowDefinition { Height = GridLength.Auto },
+                    new RowDefinition { Height = GridLength.Auto }
+                }
+            };
+            stateGrid.SetAppThemeColor(BackgroundColorProperty,
+                Color.FromHex(App.AppConfiguration.AppStyle.LightMode.StandardColors.Background.Primary),
+                Color.FromHex(App.AppConfiguration.AppStyle.DarkMode.StandardColors.Background.Primary));
+
+            state = new Label
+            {
+                StyleId = "appointment_event_state",
+                AutomationId = "appointment_event_state",
+                HorizontalTextAlignment = TextAlignment.Center,
+                FontSize = Device.GetNamedSize(NamedSize.Large, typeof(Label)),
+                MaxLines = 1,
+                LineBreakMode = LineBreakMode.TailTruncation
+            };
+            state.SetAppThemeColor(Label.TextColorProperty,
+                Color.FromHex(App.AppConfiguration.AppStyle.LightMode.StandardColors.Text.Primary),
+                Color.FromHex(App.AppConfiguration.AppStyle.DarkMode.StandardColors.Text.Primary));
+
+            segmentedControl = new SfSegmentedControl { SelectedIndex = -1 };
+
+            // The segments share a primary-coloured background that shows through the 1-wide gaps
+            // as their border. Rejected reads "suspended" for past events and "canceled" for
+            // coming ones, as the event's own state text does.
+            Grid segments = new Grid { Margin = new Thickness(0, 10, 0, 0), Padding = 1, ColumnSpacing = 1 };
+            segments.SetAppThemeColor(BackgroundColorProperty,
+                Color.FromHex(App.AppConfiguration.AppStyle.LightMode.Global.PrimaryColor),
+                Color.FromHex(App.AppConfiguration.AppStyle.DarkMode.Global.PrimaryColor));
+            string[] texts =
+            {
+                AppResources.confirmed,
+                AppResources.questionable,
+                _currentEvent.From < DateTime.Now ? AppResources.suspended : AppResources.canceled
+            };
+
+            for (int i = 0; i < texts.Length; i++)
+            {
+                int index = i;
+                var segment = new Label
+                {
+                    StyleId = "appointment_event_state_segment",
+                    AutomationId = "appointment_event_state_segment",
+                    Text = texts[i],
+                    HorizontalTextAlignment = TextAlignment.Center,
+                    VerticalTextAlignment = TextAlignment.Center,
+                    FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
+                    Padding = new Thickness(5, 8),
+                    MaxLines = 1,
+                    LineBreakMode = LineBreakMode.TailTruncation
+                };
+                segment.SetAppThemeColor(BackgroundColorProperty,
+                    Color.FromHex(App.AppConfiguration.AppStyle.LightMode.StandardColors.Background.Primary),
+                    Color.FromHex(App.AppConfiguration.AppStyle.DarkMode.StandardColors.Background.Primary));
+                segment.SetAppThemeColor(Label.TextColorProperty,
+                    Color.FromHex(App.AppConfiguration.AppStyle.LightMode.Global.PrimaryColor),
+                    Color.FromHex(App.AppConfiguration.AppStyle.DarkMode.Global.PrimaryColor));
+                segment.GestureRecognizers.Add(new TapGestureRecognizer
+                {
+                    Command = new Command(() =>
+                    {
+                        segmentedControl.SelectedIndex = index;
+                        newState = (int)stateSegments[index];
+                        OpenConfirmPopupState(AppResources.change_state_2, _currentEvent.DescriptionString,
+                            string.Format(AppResources.change_state, texts[index]), true);
+                    })
+                });
+
+                segments.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+                segments.Children.Add(segment, i, 0);
+            }
+
+            stateGrid.Children.Add(state, 0, 0);
+            stateGrid.Children.Add(segments, 0, 1);
+
+            return stateGrid;
+        }
+    }
+}
