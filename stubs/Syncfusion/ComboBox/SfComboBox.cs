@@ -101,7 +101,9 @@ namespace Syncfusion.XForms.ComboBox
         private void OnDataSource()
         {
             var items = DataSource?.Cast<object>().ToList();
+            syncing = true;
             picker.ItemsSource = items;
+            syncing = false;
             var keep = items != null && items.Contains(SelectedItem) ? SelectedItem : null;
             if (keep == null)
             {
