@@ -2,7 +2,13 @@
 // input: show, tap N, type N TEXT, back, answer TEXT, scan TEXT, photo FILE, push TYPE PAYLOAD, quit.
 using System;
 using System.IO;
+using System.Reactive.Linq;
 using System.Reflection;
+
+using Akavache;
+
+using AppTrainer.Helpers;
+using AppTrainer.VOs;
 
 using Xamarin.Forms;
 
@@ -31,6 +37,12 @@ namespace AppTrainer.Host
             Services.Register(dataFolder, appAssembly);
             var screen = _previous = new Screen(platform);
 
+            // The phone's push registration keeps its token where the app reads it.
+            Akavache.BlobCache.UserAccount.GetObject<string>("trainer_push_token").Catch(System.Reactive.Linq.Observable.Return<string>(null))
+                .SelectMany(token => token != null ? System.Reactive.Linq.Observable.Return(System.Reactive.Unit.Default)
+                    : Akavache.BlobCache.UserAccount.InsertObject("trainer_push_token", "phone-" + Guid.NewGuid().ToString("N")))
+                .Wait();
+
             Application app = createApp != null ? createApp() : CreateApp();
             Application.Current = app;
             app.SendStart();
@@ -40,17 +52,23 @@ namespace AppTrainer.Host
 
         static Assembly AppAssembly => typeof(AppTrainer.Interfaces.IFileStorage).Assembly;
 
-        // Until AppTrainer.App compiles, it is created by name; once it does this can read: return new AppTrainer.App();
-        static Application CreateApp() => (Application)Activator.CreateInstance(AppAssembly.GetType("AppTrainer.App", true));
+        static Application CreateApp() => new AppTrainer.App();
 
-        /// <summary>The QR scanner's camera reads text (wired to the scanner stand-in after the merge).</summary>
-        public static void Scan(string text) => Console.WriteLine("scan: not available yet");
+        /// <summary>The QR scanner's camera reads text.</summary>
+        public static void Scan(string text) => Console.WriteLine("[phone] scanner read the text (" + ZXing.Net.Mobile.Forms.ZXingScannerView.Scan(text) + " scanner(s) open)");
 
-        /// <summary>The next camera or gallery pick returns this file (wired to the media stand-in after the merge).</summary>
-        public static void Photo(string file) => Console.WriteLine("photo: not available yet");
+        /// <summary>The next camera or gallery pick returns this file.</summary>
+        public static void Photo(string file) => Plugin.Media.CrossMedia.NextPhotoPath = file;
 
-        /// <summary>An incoming push notification (wired to PushHelper after the merge).</summary>
-        public static void Push(string type, string payload) => Console.WriteLine("push: not available yet");
+        /// <summary>An incoming push notification, handed to the app as the phone's push receiver does; the notification it
+        /// builds is what the phone would show.</summary>
+        public static InstantNotification Push(string type, string payload)
+        {
+            // The phone's push receiver runs off the UI thread.
+            var notification = System.Threading.Tasks.Task.Run(() => new PushHelper().Synchronize(new PushData { Type = type, Payload = payload })).GetAwaiter().GetResult();
+            Console.WriteLine("[phone] notification: " + notification?.Title + " " + notification?.Content);
+            return notification;
+        }
     }
 
     public static class Program

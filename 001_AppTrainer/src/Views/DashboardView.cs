@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using AppTrainer.Configuration;
-using AppTrainer.CustomControl;
 using AppTrainer.DataController;
 using AppTrainer.Helpers;
 using AppTrainer.Interfaces;
