@@ -355,13 +355,14 @@ namespace AppTrainer.Host
             System.Type type = e.GetType();
             if (type.Namespace?.StartsWith("Xamarin.Forms", StringComparison.Ordinal) == true)
                 return null;
-            string text = type.GetProperty("Text")?.GetValue(e) as string;
+            PropertyInfo textProperty = type.GetProperties().FirstOrDefault(p => p.Name == "Text" && p.CanRead && p.GetIndexParameters().Length == 0);
+            string text = textProperty?.GetValue(e) as string;
             MethodInfo send = type.GetMethod("SendClicked", System.Type.EmptyTypes);
             if (send != null)
                 return new ScreenItem { Kind = "button", Text = text ?? "", Element = e, OnTap = () => send.Invoke(e, null) };
             foreach (string name in new[] { "IsOn", "IsChecked" })
             {
-                PropertyInfo property = type.GetProperty(name);
+                PropertyInfo property = type.GetProperties().FirstOrDefault(p => p.Name == name && p.CanRead && p.CanWrite);
                 if (property?.PropertyType == typeof(bool?) || property?.PropertyType == typeof(bool))
                 {
                     bool on = property.GetValue(e) as bool? == true;
