@@ -17,7 +17,7 @@ namespace AppTrainer.Core.DataControllerCore
         private const string ServerUrlCacheKey = "cache_server_url";
         private const string FirstExecutionCacheKey = "cache_first_execution_done";
 
-        private static readonly AuthManager _esAuthManager = new AuthManager();
+        private readonly AuthManager _esAuthManager = new AuthManager();
 
         protected static DataManagerCore _instance;
 

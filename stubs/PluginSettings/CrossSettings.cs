@@ -26,9 +26,9 @@ namespace Plugin.Settings
 
     public static class CrossSettings
     {
-        private static readonly Lazy<ISettings> _current = new Lazy<ISettings>(() => new FileSettings());
+        private static ISettings _current;
 
-        public static ISettings Current => _current.Value;
+        public static ISettings Current => _current ?? (_current = new FileSettings());
     }
 
     internal class FileSettings : ISettings

@@ -1,0 +1,85 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using AppTrainer.Core.DataControllerCore;
+using AppTrainer.DataController;
+using AppTrainer.Host;
+using AppTrainer.Server;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace AppTrainer.Tests
+{
+    /// <summary>
+    /// One test's world: the stand-in server on a loopback port and a fresh phone (data folder) that
+    /// starts the real App through the host, as `dotnet run --project stubs/Host` does.
+    /// </summary>
+    public sealed class Phone : IDisposable
+    {
+        public WebApplication Server { get; }
+
+        public TrainerStore Store { get; }
+
+        public string Url { get; }
+
+        public string Data { get; } = Path.Combine(Path.GetTempPath(), "apptrainer-test-" + Guid.NewGuid().ToString("N"));
+
+        public Screen Screen { get; private set; }
+
+        public Phone()
+        {
+            Server = ServerApp.Build(new[] { "--urls", "https://127.0.0.1:0", "--Logging:LogLevel:Default", "Warning" });
+            Server.StartAsync().GetAwaiter().GetResult();
+            Url = Server.Urls.First().Replace("127.0.0.1", "localhost");
+            Store = Server.Services.GetRequiredService<TrainerStore>();
+            Environment.SetEnvironmentVariable("APPTRAINER_DATA", Data);
+            ForgetProcessState();
+        }
+
+        /// <summary>Starts (or, after a first start, restarts) the app; the intro of a first start is closed.</summary>
+        public Screen Start(bool closeIntro = true)
+        {
+            ForgetProcessState();
+            Screen = HostApp.Start(Data);
+            if (closeIntro && Screen.Shows("title: Introduction"))
+                Screen.Back();
+            return Screen;
+        }
+
+        /// <summary>Signs in through the login page's own fields and button.</summary>
+        public Screen SignIn(string user, string password = null, bool rememberMe = false)
+        {
+            if (Screen == null)
+                Start();
+            Screen.Type("entry: (Username)", user);
+            Screen.Type("entry: (Password)", password ?? user);
+            Screen.Type("entry: https://", Url);
+            if (rememberMe)
+                Screen.Tap("Remember me");
+            Screen.Tap("button: Login");
+            return Screen;
+        }
+
+        /// <summary>What a process restart forgets: the app's singletons and the stand-ins' loaded files.</summary>
+        static void ForgetProcessState()
+        {
+            SetStatic(typeof(DataManagerCore), "_instance");
+            SetStatic(typeof(DataUiManager), "_instance");
+            SetStatic(typeof(Akavache.BlobCache), "_userAccount");
+            SetStatic(typeof(Plugin.Settings.CrossSettings), "_current");
+        }
+
+        static void SetStatic(Type type, string field) =>
+            type.GetField(field, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).SetValue(null, null);
+
+        public void Dispose()
+        {
+            Server.StopAsync().GetAwaiter().GetResult();
+            try { Directory.Delete(Data, true); } catch (IOException) { }
+        }
+    }
+}
