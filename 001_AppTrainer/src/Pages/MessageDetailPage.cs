@@ -475,6 +475,7 @@ namespace AppTrainer.Pages
 		public bool LoadData(Message message)
 		{
 			_currentMessage = message;
+			MarkAsRead(message);
 
 			var assembly = typeof(App).GetTypeInfo().Assembly;
 

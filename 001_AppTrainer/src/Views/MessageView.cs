@@ -191,8 +191,7 @@ namespace AppTrainer.Views
         }
 
         /// <summary>
-        /// Opens the message and marks it read, locally at once and then on the server. A failed
-        /// server call marks it unread again.
+        /// Opens the message; its page marks it read when it loads it.
         /// </summary>
         async void ListView_ItemTapped(object sender, Syncfusion.ListView.XForms.ItemTappedEventArgs e)
         {
@@ -210,19 +209,6 @@ namespace AppTrainer.Views
             catch (Exception exc)
             {
                 Crashes.TrackError(exc);
-            }
-
-            if (!message.IsRead)
-            {
-                message.IsRead = true;
-                try
-                {
-                    await DataUiManager.Instance.ChangeMessageReadStatus(message.Key, true);
-                }
-                catch (Exception)
-                {
-                    message.IsRead = false;
-                }
             }
         }
 
