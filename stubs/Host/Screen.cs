@@ -341,7 +341,7 @@ namespace AppTrainer.Host
                 case Picker picker:
                     return new ScreenItem { Kind = "picker", Text = $"{(picker.SelectedIndex >= 0 ? PickerNames(picker)[picker.SelectedIndex] : "(" + picker.Title + ")")} of {string.Join(", ", PickerNames(picker))}", Element = e };
                 case DatePicker date:
-                    return new ScreenItem { Kind = "date", Text = date.Date.ToString(string.IsNullOrEmpty(date.Format) ? "d" : date.Format, CultureInfo.CurrentCulture), Element = e };
+                    return new ScreenItem { Kind = "date", Text = date.Format == " " ? "" : date.Date.ToString(string.IsNullOrEmpty(date.Format) ? "d" : date.Format, CultureInfo.CurrentCulture), Element = e };
                 case TimePicker time:
                     return new ScreenItem { Kind = "time", Text = time.Time.ToString(@"hh\:mm", CultureInfo.InvariantCulture), Element = e };
             }
