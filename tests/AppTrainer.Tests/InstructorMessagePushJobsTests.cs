@@ -1,0 +1,129 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using AppTrainer.Host;
+using Syncfusion.ListView.XForms;
+using Xamarin.Forms;
+using Xunit;
+
+namespace AppTrainer.Tests
+{
+    /// <summary>Instructor dates (J21-J24), messages (J11) and push (J27), driven through the screens.</summary>
+    public class InstructorMessagePushJobsTests
+    {
+        static Screen OpenMenu(Phone phone, string entry)
+        {
+            var screen = phone.SignIn("trainer");
+            screen.Tap("button: File: menu_white");
+            screen.Tap(entry);
+            return screen;
+        }
+
+        static IEnumerable<Element> Descendants(Element e) =>
+            new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(Descendants));
+
+        [Fact]
+        public void J21J22_ListGroupedByMonthAndAWeeklyDateCreatedThroughThePopup()
+        {
+            using var phone = new Phone();
+            var screen = OpenMenu(phone, "Instructor dates");
+            Assert.True(screen.Shows("label: January 2027"), screen.ToString());
+
+            screen.Tap("button: New instructor date");
+            screen.Type("editor: (Reason)", "Course prep");
+            screen.Type("picker: never", "weekly");
+            screen.Type("picker: Sunday", "Tuesday");
+            screen.Type(6, "09:00");
+            screen.Type(8, "10:00");
+            screen.Type(12, "01/04/2027");
+            screen.Type(14, "02/28/2027");
+            screen.Tap("button: Save");
+
+            Assert.True(screen.Shows("05/01 (Tue) | 09:00 - 10:00 | Course prep"), screen.ToString());
+            Assert.True(screen.Shows("23/02 (Tue) | 09:00 - 10:00 | Course prep"), screen.ToString());
+            Assert.False(screen.Shows("02/03 (Tue) | 09:00 - 10:00 | Course prep"), screen.ToString());
+            var series = phone.Store.Series.Values.Single(s => s.Reason == "Course prep");
+            // The server's weekday numbering starts with Sunday = 1.
+            Assert.Equal((byte)3, series.StartWeekDay);
+            Assert.Equal(new DateTime(2027, 2, 28), series.EndSeriesDate);
+        }
+
+        [Fact]
+        public void J23J24_TapUpdatesADateAndSwipeDeletesOneAfterConfirming()
+        {
+            using var phone = new Phone();
+            var screen = OpenMenu(phone, "Instructor dates");
+            screen.Tap("Doctor's appointment");
+            screen.Type("editor: Doctor's appointment", "Dentist");
+            screen.Tap("button: Save");
+            Assert.True(screen.Shows("15/12 (Tue) | 14:00 - 16:00 | Dentist"), screen.ToString());
+            Assert.Contains(phone.Store.Series.Values, s => s.Reason == "Dentist");
+
+            var list = Descendants(screen.Page).OfType<SfListView>().First();
+            var holiday = list.DataSource.DisplayItems.OfType<AppTrainer.VOs.InstructorDate>().First(d => d.Description == "Holiday");
+            Assert.True(list.Swipe(holiday));
+            screen.WaitIdle();
+            screen.Tap("tap: Delete");
+            Assert.True(screen.Shows("Do you really want to delete this instructor date?"), screen.ToString());
+            screen.Tap("button: OK");
+            Assert.False(screen.Shows("Holiday"), screen.ToString());
+            Assert.DoesNotContain(phone.Store.Series.Values, s => s.Reason == "Holiday");
+        }
+
+        [Fact]
+        public void J11_MessagesNewestFirstUnreadMarkedDetailMarksReadAttachmentKeptWhileItsChecksumMatches()
+        {
+            using var phone = new Phone();
+            var screen = OpenMenu(phone, "Messages");
+            var rows = screen.Items.Where(i => i.Kind == "tap").Select(i => i.Text).ToList();
+            Assert.Equal(new[] { "Trainer meeting", "New room plan", "Equipment check" }, rows.Select(r => r.Split(" | ")[1]));
+            Assert.Equal(3, Descendants(screen.Page).OfType<Image>().Count(i => i.StyleId == "message_page_listViewEntry_unread" && i.IsVisible));
+
+            screen.Tap("Trainer meeting");
+            Assert.True(screen.Shows("title: Message") && screen.Shows("label: Dr. Iris Novak"), screen.ToString());
+            var html = (HtmlWebViewSource)Descendants(screen.Page).OfType<WebView>().Single().Source;
+            Assert.Contains("Please find the agenda attached.", html.Html);
+            Assert.Contains("trainer|m1", phone.Store.ReadFlags);
+
+            string kept = Path.Combine(phone.Data, "files", "agenda.txt");
+            var seed = phone.Store.Messages.Single(m => m.Id == "m1").Attachments[0].Bytes;
+            screen.Tap("agenda.txt");
+            Assert.Equal(seed, File.ReadAllBytes(kept));
+            Assert.Contains("open document: " + kept + " (Open file with)", Services.Events);
+
+            // A second open uses the kept file; a file whose checksum no longer matches is fetched again.
+            var old = new DateTime(2020, 1, 1);
+            File.SetLastWriteTime(kept, old);
+            screen.Tap("agenda.txt");
+            Assert.Equal(old, File.GetLastWriteTime(kept));
+            File.WriteAllText(kept, "changed");
+            screen.Tap("agenda.txt");
+            Assert.Equal(seed, File.ReadAllBytes(kept));
+        }
+
+        [Fact]
+        public void J27_SignInRegistersThePushTokenAndPushesReloadAndWriteUpdates()
+        {
+            using var phone = new Phone();
+            var screen = phone.SignIn("trainer");
+            // The seed's push behaviour 1: the token is registered for the existing subscriber.
+            Assert.Matches("^gcm\\|[^|]+\\|a0000000-0000-0000-0000-000000000001\\|phone-", Assert.Single(phone.Store.PushRegistrations));
+
+            phone.Store.Messages.Add(new AppTrainer.Server.Message { Id = "m9", Subject = "Room change", Content = "Room 2", SenderName = "Office", IsPublic = true, DateCreation = DateTime.Now, LastModified = DateTime.Now });
+            Assert.Equal("message", HostApp.Push("messages", "").Type);
+            screen.WaitIdle();
+            Assert.True(screen.Shows("Messages | 4"), screen.ToString());
+
+            var visit = phone.Store.SingleAppointments.First(a => a.Description == "Practice visit");
+            visit.Begin = visit.Begin.AddHours(2);
+            visit.End = visit.End.AddHours(2);
+            string day = visit.Begin.ToString("yyyy-MM-dd");
+            Assert.Equal("appointment", HostApp.Push("calendar", $"from:{day},to:{day}").Type);
+            screen.WaitIdle();
+            screen.Tap("Updates | ");
+            Assert.True(screen.Shows("Practice visit was updated"), screen.ToString());
+            Assert.True(screen.Shows("A new message was received."), screen.ToString());
+        }
+    }
+}
