@@ -125,5 +125,33 @@ namespace AppTrainer.Tests
             Assert.True(screen.Shows("Practice visit was updated"), screen.ToString());
             Assert.True(screen.Shows("A new message was received."), screen.ToString());
         }
+
+        [Fact]
+        public void RepetitionsReachTheServerAsMonthDayAndDayMonthRange()
+        {
+            using var phone = new Phone();
+            var screen = OpenMenu(phone, "Instructor dates");
+            screen.Tap("button: New instructor date");
+            screen.Type("editor: (Reason)", "Monthly");
+            screen.Type("picker: never", "monthly");
+            screen.Type("day of the month of", "15th day of the month");
+            screen.Type(6, "09:00");
+            screen.Type(8, "10:00");
+            screen.Type(12, "01/01/2027");
+            screen.Type(14, "03/31/2027");
+            screen.Tap("button: Save");
+            screen.Tap("button: New instructor date");
+            screen.Type("editor: (Reason)", "Annual");
+            screen.Type("picker: never", "annually");
+            screen.Type(11, "07/01/2027");
+            screen.Type(13, "07/14/2027");
+            screen.Tap("button: Save");
+
+            var monthly = phone.Store.Series.Values.Single(s => s.Reason == "Monthly");
+            Assert.Equal(((short?)15, (byte?)null), (monthly.StartMonthDay, monthly.StartWeekDay));
+            Assert.True(screen.Shows("15/03 (Mon) | 09:00 - 10:00 | Monthly") && !screen.Shows("15/04 (Thu) | 09:00 - 10:00 | Monthly"), screen.ToString());
+            var annual = phone.Store.Series.Values.Single(s => s.Reason == "Annual");
+            Assert.Equal((7, 1, 7, 14), (annual.StartDayMonth?.Month, annual.StartDayMonth?.Day, annual.EndDayMonth?.Month, annual.EndDayMonth?.Day));
+        }
     }
 }
