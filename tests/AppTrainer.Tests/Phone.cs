@@ -78,6 +78,8 @@ namespace AppTrainer.Tests
 
         public void Dispose()
         {
+            // The phone's UI context is nobody's to pump now; the server's stop must not post to it.
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
             Server.StopAsync().GetAwaiter().GetResult();
             try { Directory.Delete(Data, true); } catch (IOException) { }
         }
