@@ -7,6 +7,19 @@ namespace AppTrainer.Tests
     /// <summary>Dashboard, calendar, appointment details and the event jobs, driven through the screens.</summary>
     public class AppointmentJobsTests
     {
+        /// <summary>Menu, calendar, the day of the "Communication" event, its agenda entry.</summary>
+        static Server.Event OpenFromCalendar(Phone phone, Host.Screen screen)
+        {
+            screen.Tap("button: File: menu_white");
+            screen.Tap("tap: Calendar");
+            var talk = phone.Store.Events.First(e => e.Description == "Communication");
+            if (talk.Begin.Month != System.DateTime.Today.Month)
+                screen.Tap(screen.Find("label: " + System.DateTime.Today.Year).Number + 1); // the forward arrow
+            screen.Tap("tap: " + talk.Begin.Day + " |");
+            screen.Tap("Talking to relatives (Communication)");
+            return talk;
+        }
+
         [Fact]
         public void DashboardShowsCountsAndNextAppointmentsAndATileOpensItsView()
         {
@@ -24,19 +37,79 @@ namespace AppTrainer.Tests
         {
             using var phone = new Phone();
             var screen = phone.SignIn("trainer");
-            screen.Tap("button: File: menu_white");
-            screen.Tap("tap: Calendar");
-            var talk = phone.Store.Events.First(e => e.Description == "Communication");
-            if (talk.Begin.Month != System.DateTime.Today.Month)
-                screen.Tap(screen.Find("label: " + System.DateTime.Today.Year).Number + 1); // the forward arrow
-            screen.Tap("tap: " + talk.Begin.Day + " |");
-            screen.Tap("Talking to relatives (Communication)");
+            var talk = OpenFromCalendar(phone, screen);
             Assert.True(screen.Shows("label: Room 3.10"), screen.ToString());
             Assert.True(screen.Shows("label: Scheduled"));
             screen.Tap("tap: Canceled");
             screen.Tap("button: Save");
             Assert.Equal(3, talk.EventStatus);
             Assert.True(screen.Shows("label: Canceled"), screen.ToString());
+        }
+
+        [Fact]
+        public void RecentEventOpensAndAttendanceSendsOnlyTheChangedRow()
+        {
+            using var phone = new Phone();
+            var students = phone.Store.Events.First(e => e.Description == "First aid").Students;
+            var felix = students.First(s => s.StudentName.Contains("Felix"));
+            felix.ParticipationConfirmed = true;
+            var screen = phone.SignIn("trainer");
+            screen.Tap("Recent events | 2");
+            screen.Tap("Resuscitation (First aid)");
+            screen.Tap("button: ");          // the participants' confirm button
+            screen.Tap("button: Save");
+            screen.Back();                   // the confirmation pop-up stays over the participant list
+            Assert.True(screen.Shows("title: Participations"), screen.ToString());
+            felix.Remark = "changed meanwhile"; // an unchanged row is not sent, so this stays
+            screen.Tap("Eva Frank");
+            screen.Tap(screen.Find("Eva Frank").Number + 1); // unset, then confirmed
+            screen.Tap(screen.Find("Eva Frank").Number + 1);
+            screen.Tap("Eva Frank");
+            screen.Tap("button: +");
+            screen.Type("editor: ", "late");
+            screen.Tap("button: Save");
+            var eva = students.First(s => s.StudentName.Contains("Eva"));
+            Assert.True(eva.ParticipationConfirmed);
+            Assert.Equal("late", eva.Remark);
+            Assert.True(eva.AbsenceInMinutes > 0);
+            Assert.Equal("changed meanwhile", felix.Remark);
+            Assert.True(screen.Shows("title: Details"), screen.ToString());
+        }
+
+        [Fact]
+        public void ScannedParticipantIsConfirmedAndUnreadableTextIsRejected()
+        {
+            using var phone = new Phone();
+            var screen = phone.SignIn("trainer");
+            var talk = OpenFromCalendar(phone, screen);
+            screen.Tap("toolbar: ");
+            Assert.True(screen.Shows("Scan QR code"), screen.ToString());
+            Scan(screen, "hello");
+            Scan(screen, "{\"contactId\":\"c0000000-0000-0000-0000-000000000005\"}"); // no participant here
+            Assert.DoesNotContain(talk.Students, s => s.ParticipationConfirmed == true);
+            Scan(screen, "{\"contactId\":\"" + talk.Students[0].StudentId + "\"}");
+            Assert.True(talk.Students[0].ParticipationConfirmed);
+        }
+
+        /// <summary>The camera reads text; a result mark shows for 1.5 s before scanning resumes.</summary>
+        static void Scan(Host.Screen screen, string text)
+        {
+            Host.HostApp.Scan(text);
+            screen.WaitIdle();
+            System.Threading.Thread.Sleep(1700);
+            screen.WaitIdle();
+        }
+
+        [Fact]
+        public void UpdatesListTheNewAppointmentsAndAnEntryOpensItsDetail()
+        {
+            using var phone = new Phone();
+            var screen = phone.SignIn("trainer");
+            screen.Tap("Updates | 1");
+            Assert.True(screen.Shows("3 new events"), screen.ToString());
+            screen.Tap("New single appointment");
+            Assert.True(screen.Shows("title: Details"), screen.ToString());
+            Assert.True(screen.Shows("Practice visit"));
         }
     }
 }
