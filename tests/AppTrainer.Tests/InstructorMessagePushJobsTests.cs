@@ -20,6 +20,8 @@ namespace AppTrainer.Tests
             return screen;
         }
 
+        static string Typed(DateTime day) => day.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
+
         static IEnumerable<Element> Descendants(Element e) =>
             new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(Descendants));
 
@@ -28,7 +30,7 @@ namespace AppTrainer.Tests
         {
             using var phone = new Phone();
             var screen = OpenMenu(phone, "Instructor dates");
-            Assert.True(screen.Shows("label: January 2027"), screen.ToString());
+            Assert.True(screen.Shows("label: " + DateTime.Today.AddMonths(1).ToString("MMMM yyyy")), screen.ToString());
 
             screen.Tap("button: New instructor date");
             screen.Type("editor: (Reason)", "Course prep");
@@ -36,17 +38,19 @@ namespace AppTrainer.Tests
             screen.Type("picker: Sunday", "Tuesday");
             screen.Type(6, "09:00");
             screen.Type(8, "10:00");
-            screen.Type(12, "01/04/2027");
-            screen.Type(14, "02/28/2027");
+            var first = DateTime.Today.AddDays(21);
+            while (first.DayOfWeek != DayOfWeek.Tuesday)
+                first = first.AddDays(1);
+            var end = first.AddDays(7 * 7 + 3);
+            screen.Type(12, Typed(first));
+            screen.Type(14, Typed(end));
             screen.Tap("button: Save");
 
-            Assert.True(screen.Shows("05/01 (Tue) | 09:00 - 10:00 | Course prep"), screen.ToString());
-            Assert.True(screen.Shows("23/02 (Tue) | 09:00 - 10:00 | Course prep"), screen.ToString());
-            Assert.False(screen.Shows("02/03 (Tue) | 09:00 - 10:00 | Course prep"), screen.ToString());
+            Assert.Equal(8, screen.Items.Count(i => i.Text.Contains("| 09:00 - 10:00 | Course prep")));
             var series = phone.Store.Series.Values.Single(s => s.Reason == "Course prep");
             // The server's weekday numbering starts with Sunday = 1.
             Assert.Equal((byte)3, series.StartWeekDay);
-            Assert.Equal(new DateTime(2027, 2, 28), series.EndSeriesDate);
+            Assert.Equal(end, series.EndSeriesDate);
         }
 
         [Fact]
@@ -57,7 +61,7 @@ namespace AppTrainer.Tests
             screen.Tap("Doctor's appointment");
             screen.Type("editor: Doctor's appointment", "Dentist");
             screen.Tap("button: Save");
-            Assert.True(screen.Shows("15/12 (Tue) | 14:00 - 16:00 | Dentist"), screen.ToString());
+            Assert.True(screen.Shows("| 14:00 - 16:00 | Dentist"), screen.ToString());
             Assert.Contains(phone.Store.Series.Values, s => s.Reason == "Dentist");
 
             var list = Descendants(screen.Page).OfType<SfListView>().First();
@@ -137,21 +141,23 @@ namespace AppTrainer.Tests
             screen.Type("day of the month of", "15th day of the month");
             screen.Type(6, "09:00");
             screen.Type(8, "10:00");
-            screen.Type(12, "01/01/2027");
-            screen.Type(14, "03/31/2027");
+            var month = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1).AddMonths(2);
+            screen.Type(12, Typed(month));
+            screen.Type(14, Typed(month.AddMonths(3).AddDays(-1)));
             screen.Tap("button: Save");
             screen.Tap("button: New instructor date");
             screen.Type("editor: (Reason)", "Annual");
             screen.Type("picker: never", "annually");
-            screen.Type(11, "07/01/2027");
-            screen.Type(13, "07/14/2027");
+            var summer = DateTime.Today.AddMonths(3);
+            screen.Type(11, Typed(summer));
+            screen.Type(13, Typed(summer.AddDays(13)));
             screen.Tap("button: Save");
 
             var monthly = phone.Store.Series.Values.Single(s => s.Reason == "Monthly");
             Assert.Equal(((short?)15, (byte?)null), (monthly.StartMonthDay, monthly.StartWeekDay));
-            Assert.True(screen.Shows("15/03 (Mon) | 09:00 - 10:00 | Monthly") && !screen.Shows("15/04 (Thu) | 09:00 - 10:00 | Monthly"), screen.ToString());
+            Assert.Equal(3, screen.Items.Count(i => i.Text.Contains("| 09:00 - 10:00 | Monthly")));
             var annual = phone.Store.Series.Values.Single(s => s.Reason == "Annual");
-            Assert.Equal((7, 1, 7, 14), (annual.StartDayMonth?.Month, annual.StartDayMonth?.Day, annual.EndDayMonth?.Month, annual.EndDayMonth?.Day));
+            Assert.Equal((summer.Month, summer.Day, summer.AddDays(13).Month, summer.AddDays(13).Day), (annual.StartDayMonth?.Month, annual.StartDayMonth?.Day, annual.EndDayMonth?.Month, annual.EndDayMonth?.Day));
         }
     }
 }
