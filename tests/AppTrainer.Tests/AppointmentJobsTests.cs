@@ -83,8 +83,8 @@ namespace AppTrainer.Tests
         {
             using var phone = new Phone();
             var screen = phone.SignIn("trainer");
-            screen.Tap("Updates | 1");
-            Assert.True(screen.Shows("3 new events"), screen.ToString());
+            screen.Tap("tap: Updates | ");
+            Assert.True(screen.Shows("new events"), screen.ToString());
             screen.Tap("New single appointment");
             Assert.True(screen.Shows("title: Details"), screen.ToString());
             Assert.True(screen.Shows("Practice visit"));

@@ -81,6 +81,8 @@ namespace AppTrainer.Tests
 
         public void Dispose()
         {
+            // The app's background work of this test ends before the next test's phone starts.
+            Screen?.WaitIdle();
             Task.Run(() => Server.StopAsync()).GetAwaiter().GetResult();
             SynchronizationContext.SetSynchronizationContext(null);
             try { Directory.Delete(Data, true); } catch (IOException) { }
