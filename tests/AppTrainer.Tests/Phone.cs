@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
 using AppTrainer.Core.DataControllerCore;
 using AppTrainer.DataController;
 using AppTrainer.Host;
@@ -33,7 +35,8 @@ namespace AppTrainer.Tests
         public Phone()
         {
             Server = ServerApp.Build(new[] { "--urls", "https://127.0.0.1:0", "--Logging:LogLevel:Default", "Warning" });
-            Server.StartAsync().GetAwaiter().GetResult();
+            // The server runs off the phone's UI thread, whose dispatcher only runs while the screen waits.
+            Task.Run(() => Server.StartAsync()).GetAwaiter().GetResult();
             Url = Server.Urls.First().Replace("127.0.0.1", "localhost");
             Store = Server.Services.GetRequiredService<TrainerStore>();
             Environment.SetEnvironmentVariable("APPTRAINER_DATA", Data);
@@ -78,7 +81,8 @@ namespace AppTrainer.Tests
 
         public void Dispose()
         {
-            Server.StopAsync().GetAwaiter().GetResult();
+            Task.Run(() => Server.StopAsync()).GetAwaiter().GetResult();
+            SynchronizationContext.SetSynchronizationContext(null);
             try { Directory.Delete(Data, true); } catch (IOException) { }
         }
     }

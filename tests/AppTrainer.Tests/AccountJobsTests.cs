@@ -1,0 +1,92 @@
+using System.Threading;
+using AppTrainer.Localization;
+using Xamarin.Essentials;
+using Xamarin.Forms.Internals;
+using Xunit;
+
+namespace AppTrainer.Tests
+{
+    /// <summary>Account jobs driven through the screens: sign in, first-login changes, menu, settings, log out.</summary>
+    public class AccountJobsTests
+    {
+        static string Alert(Phone phone) => phone.Screen.Dialog is AlertArguments a ? a.Title + " - " + a.Message : null;
+
+        [Fact]
+        public void J1_SignInReachesTheDashboard()
+        {
+            using var phone = new Phone();
+            phone.SignIn("trainer");
+            Assert.True(phone.Screen.Shows("label: Dashboard"), phone.Screen.ToString());
+            Assert.True(phone.Screen.Shows("Messages | 3"));
+        }
+
+        [Fact]
+        public void J1_LoginValidationAndErrorCodes()
+        {
+            using var phone = new Phone();
+            phone.Start();
+            phone.Screen.Type("entry: https://", "");
+            phone.Screen.Tap("button: Login");
+            string alert = Alert(phone);
+            Assert.Contains(AppResources.LoginIsNotPossible, alert);
+            Assert.Contains(AppResources.ErrorUsernameRequired, alert);
+            Assert.Contains(AppResources.ErrorPasswordRequired, alert);
+            Assert.Contains(AppResources.ErrorServerRequired, alert);
+            phone.Screen.Answer(AppResources.Ok);
+
+            phone.Screen.Type("entry: (Username)", "trainer");
+            phone.Screen.Type("entry: (Password)", "trainer");
+            phone.Screen.Type("entry: (Server)", "http://localhost");
+            phone.Screen.Tap("button: Login");
+            Assert.Contains(AppResources.ErrorServerMustStartWith, Alert(phone));
+            Assert.DoesNotContain(AppResources.ErrorUsernameRequired, Alert(phone));
+            phone.Screen.Answer(AppResources.Ok);
+
+            phone.SignIn("trainer", "wrong");
+            Assert.Contains("(E1000)", Alert(phone));
+            phone.Screen.Answer(AppResources.Ok);
+
+            phone.Screen.Type("entry: " + phone.Url, "https://localhost:1");
+            phone.Screen.Tap("button: Login");
+            Assert.Contains("(E1011)", Alert(phone));
+        }
+
+        [Fact]
+        public void J1_RememberMeSignsInAgainAndUntickingForgets()
+        {
+            using var phone = new Phone();
+            phone.Store.RefreshTokenLifetimeSeconds = 121; // the client drops tokens 120 s early: sign-in lasts 1 s
+            phone.Store.TokenLifetimeSeconds = 121;
+            phone.SignIn("trainer", rememberMe: true);
+            Thread.Sleep(1500);
+            phone.Start();
+            Assert.True(phone.Screen.Shows("label: Dashboard"), phone.Screen.ToString());
+
+            phone.Store.FindUser("trainer").Password = "changed";
+            Thread.Sleep(1500);
+            phone.Start();
+            Assert.Contains("(E1000)", Alert(phone));
+            phone.Screen.Answer(AppResources.Ok);
+            phone.Screen.Tap("Remember me");
+            Assert.Null(SecureStorage.GetAsync("appTrainerPassword").Result);
+            Assert.Null(SecureStorage.GetAsync("appTrainerUsername").Result);
+        }
+
+        [Fact]
+        public void J31_LogOutClearsEverythingForTheNextUser()
+        {
+            using var phone = new Phone();
+            phone.SignIn("trainer", rememberMe: true);
+            phone.Screen.Tap("button: File: menu_white");
+            phone.Screen.Tap("tap: Logout");
+            phone.Screen.Answer(AppResources.Ok);
+            Assert.True(phone.Screen.Shows("button: Login"), phone.Screen.ToString());
+            Assert.Null(SecureStorage.GetAsync("appTrainerPassword").Result);
+
+            phone.SignIn("aduser");
+            phone.Screen.Tap("button: File: menu_white");
+            Assert.True(phone.Screen.Shows("Dieter Adler"), phone.Screen.ToString());
+            Assert.False(phone.Screen.Shows("Anna Berger") || phone.Screen.Shows("Practice visit"), phone.Screen.ToString());
+        }
+    }
+}
