@@ -36,13 +36,15 @@ namespace AppTrainer.Tests
 
             phone.Screen.Type("entry: (Username)", "trainer");
             phone.Screen.Type("entry: (Password)", "trainer");
-            phone.Screen.Type("entry: (Server)", "http://localhost");
+            phone.Screen.Type("entry: (Server address)", "http://localhost");
             phone.Screen.Tap("button: Login");
             Assert.Contains(AppResources.ErrorServerMustStartWith, Alert(phone));
             Assert.DoesNotContain(AppResources.ErrorUsernameRequired, Alert(phone));
             phone.Screen.Answer(AppResources.Ok);
 
-            phone.SignIn("trainer", "wrong");
+            phone.Screen.Type("entry: *******", "wrong");
+            phone.Screen.Type("entry: http://localhost", phone.Url);
+            phone.Screen.Tap("button: Login");
             Assert.Contains("(E1000)", Alert(phone));
             phone.Screen.Answer(AppResources.Ok);
 
@@ -58,6 +60,7 @@ namespace AppTrainer.Tests
             phone.Store.RefreshTokenLifetimeSeconds = 121; // the client drops tokens 120 s early: sign-in lasts 1 s
             phone.Store.TokenLifetimeSeconds = 121;
             phone.SignIn("trainer", rememberMe: true);
+            Assert.Equal("trainer", SecureStorage.GetAsync("appTrainerPassword").Result);
             Thread.Sleep(1500);
             phone.Start();
             Assert.True(phone.Screen.Shows("label: Dashboard"), phone.Screen.ToString());
@@ -87,6 +90,28 @@ namespace AppTrainer.Tests
             phone.Screen.Tap("button: File: menu_white");
             Assert.True(phone.Screen.Shows("Dieter Adler"), phone.Screen.ToString());
             Assert.False(phone.Screen.Shows("Anna Berger") || phone.Screen.Shows("Practice visit"), phone.Screen.ToString());
+        }
+
+        [Fact]
+        public void J3_J5_FirstLoginAsksForANewPasswordOrAContactMail()
+        {
+            using var phone = new Phone();
+            phone.SignIn("newbie");
+            int first = phone.Screen.Find("entry: (New password)").Number, second = phone.Screen.Find("entry: (New password (").Number;
+            phone.Screen.Type(first, "new pass");
+            phone.Screen.Type(second, "new pass");
+            phone.Screen.Tap("button: " + AppResources.accept_changes);
+            Assert.Contains(AppResources.ErrorPasswordContainsBlank, Alert(phone));
+            phone.Screen.Answer(AppResources.Ok);
+            phone.Screen.Type(first, "secret1");
+            phone.Screen.Tap("button: " + AppResources.accept_changes);
+            Assert.Contains(AppResources.ErrorPasswordsDoNotMatch, Alert(phone));
+            phone.Screen.Answer(AppResources.Ok);
+            phone.Screen.Type(second, "secret1");
+            phone.Screen.Tap("button: " + AppResources.accept_changes);
+            phone.Screen.Answer(AppResources.Ok);
+            Assert.True(phone.Screen.Shows("label: Dashboard"), phone.Screen.ToString());
+            Assert.Equal("secret1", phone.Store.FindUser("newbie").Password);
         }
     }
 }

@@ -74,6 +74,8 @@ namespace AppTrainer.Tests
             SetStatic(typeof(DataUiManager), "_instance");
             SetStatic(typeof(Akavache.BlobCache), "_userAccount");
             SetStatic(typeof(Plugin.Settings.CrossSettings), "_current");
+            var clear = typeof(Xamarin.Forms.MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.Static | BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+            clear.Invoke(clear.IsStatic ? null : Xamarin.Forms.MessagingCenter.Instance, null); // old pages' subscriptions
         }
 
         static void SetStatic(Type type, string field) =>
