@@ -113,5 +113,29 @@ namespace AppTrainer.Tests
             Assert.True(phone.Screen.Shows("label: Dashboard"), phone.Screen.ToString());
             Assert.Equal("secret1", phone.Store.FindUser("newbie").Password);
         }
+
+        [Fact]
+        public void J5_NoContactMailAsksForOneAndAbortSignsOut()
+        {
+            using var phone = new Phone();
+            phone.SignIn("nomail");
+            Assert.True(phone.Screen.Shows(AppResources.change_verification_mail_hint), phone.Screen.ToString());
+            phone.Screen.Tap("button: " + AppResources.Abort);
+            Assert.True(phone.Screen.Shows("button: Login"), phone.Screen.ToString());
+            Assert.Null(DataController.DataManagerComp.Instance.EsAuthManager.GetAuthUserAsync().Result);
+        }
+
+        [Fact]
+        public void J9_SideMenuSwitchesTheView()
+        {
+            using var phone = new Phone();
+            phone.SignIn("trainer");
+            foreach (var (entry, shows) in new[] { ("Updates", "Updates"), ("More", AppResources.Logout), ("Dashboard", "Practice visit") })
+            {
+                phone.Screen.Tap("button: File: menu_white");
+                phone.Screen.Tap(entry);
+                Assert.True(phone.Screen.Shows(shows), entry + ":\n" + phone.Screen);
+            }
+        }
     }
 }
