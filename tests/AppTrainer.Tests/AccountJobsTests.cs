@@ -137,5 +137,28 @@ namespace AppTrainer.Tests
                 Assert.True(phone.Screen.Shows(shows), entry + ":\n" + phone.Screen);
             }
         }
+
+        [Fact]
+        public void J30_SettingsShowVersionsAndSendATestPush()
+        {
+            using var phone = new Phone();
+            phone.SignIn("trainer");
+            phone.Screen.Tap("button: File: menu_white");
+            phone.Screen.Tap("More");
+            Assert.True(phone.Screen.Shows("label: 1.0.0 (10000)") && phone.Screen.Shows("label: 2021/27") && phone.Screen.Shows("button: Change password"), phone.Screen.ToString());
+            phone.Screen.Tap("button: Test push notification");
+            Assert.Single(phone.Store.TestPushes);
+        }
+
+        [Fact]
+        public void J4_J6_PasswordAndMailRowsAreHiddenForActiveDirectoryUsers()
+        {
+            using var phone = new Phone();
+            phone.SignIn("aduser");
+            phone.Screen.Tap("button: File: menu_white");
+            phone.Screen.Tap("More");
+            Assert.True(phone.Screen.Shows("button: Logout"), phone.Screen.ToString());
+            Assert.False(phone.Screen.Shows("button: Change password") || phone.Screen.Shows("button: Change email address"), phone.Screen.ToString());
+        }
     }
 }
