@@ -160,5 +160,26 @@ namespace AppTrainer.Tests
             Assert.True(phone.Screen.Shows("button: Logout"), phone.Screen.ToString());
             Assert.False(phone.Screen.Shows("button: Change password") || phone.Screen.Shows("button: Change email address"), phone.Screen.ToString());
         }
+
+        [Fact]
+        public void J4_ChangePasswordFromSettings()
+        {
+            using var phone = new Phone();
+            phone.SignIn("trainer");
+            phone.Screen.Tap("button: File: menu_white");
+            phone.Screen.Tap("More");
+            phone.Screen.Tap("button: Change password");
+            foreach (var (current, message) in new[] { ("secret1", AppResources.ErrorPasswordsMustNotBeIdentical), ("wrong", AppResources.ErrorCurrentPasswordNotCorrect), ("trainer", AppResources.saved_changes) })
+            {
+                phone.Screen.Type(5, current);
+                phone.Screen.Type(7, "secret1");
+                phone.Screen.Type(9, "secret1");
+                phone.Screen.Tap("button: " + AppResources.accept_changes);
+                Assert.Contains(message, Alert(phone));
+                phone.Screen.Answer(AppResources.Ok);
+            }
+            Assert.True(phone.Screen.Shows("label: 2021/27"), phone.Screen.ToString());
+            Assert.Equal("secret1", phone.Store.FindUser("trainer").Password);
+        }
     }
 }
