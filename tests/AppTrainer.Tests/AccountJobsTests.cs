@@ -181,5 +181,24 @@ namespace AppTrainer.Tests
             Assert.True(phone.Screen.Shows("label: 2021/27"), phone.Screen.ToString());
             Assert.Equal("secret1", phone.Store.FindUser("trainer").Password);
         }
+
+        [Fact]
+        public void J2_ResetPasswordFromTheLoginPage()
+        {
+            using var phone = new Phone();
+            phone.Start();
+            phone.Screen.Tap("Forgot your password?");
+            phone.Screen.Type(9, phone.Url);
+            foreach (var (user, mail, message) in new[] { ("trainer", "anna.berger@", AppResources.ErrorInvalidMail), ("nobody", "a@b.org", "(E1000)"), ("trainer", "anna.berger@example.org", AppResources.receive_mail) })
+            {
+                phone.Screen.Type(5, user);
+                phone.Screen.Type(7, mail);
+                phone.Screen.Tap("button: Reset password");
+                Assert.Contains(message, Alert(phone));
+                phone.Screen.Answer(AppResources.Ok);
+            }
+            Assert.True(phone.Screen.Shows("button: Login"), phone.Screen.ToString());
+            Assert.Equal(new[] { "trainer" }, phone.Store.PasswordResets);
+        }
     }
 }
