@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Threading;
 using AppTrainer.Localization;
 using Xamarin.Essentials;
@@ -199,6 +200,23 @@ namespace AppTrainer.Tests
             }
             Assert.True(phone.Screen.Shows("button: Login"), phone.Screen.ToString());
             Assert.Equal(new[] { "trainer" }, phone.Store.PasswordResets);
+        }
+
+        [Fact]
+        public void J7_J8_AboutShowsTheVersionOpensLinksAndTheIntro()
+        {
+            using var phone = new Phone();
+            phone.SignIn("trainer");
+            phone.Screen.Tap("button: File: menu_white");
+            phone.Screen.Tap("Info");
+            var web = ((Xamarin.Forms.IElementController)phone.Screen.Page).Descendants().OfType<Xamarin.Forms.WebView>().Single();
+            Assert.Contains("Version 1.0.0 (10000)", ((Xamarin.Forms.HtmlWebViewSource)web.Source).Html);
+            var link = new Xamarin.Forms.WebNavigatingEventArgs(Xamarin.Forms.WebNavigationEvent.NewPage, null, "https://example.org/");
+            web.SendNavigating(link);
+            Assert.True(link.Cancel);
+            Assert.Contains(new System.Uri("https://example.org/"), Launcher.Opened);
+            phone.Screen.Tap("button: Show introduction");
+            Assert.True(phone.Screen.Shows("title: Introduction"), phone.Screen.ToString());
         }
     }
 }
