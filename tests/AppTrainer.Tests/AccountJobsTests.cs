@@ -218,5 +218,40 @@ namespace AppTrainer.Tests
             phone.Screen.Tap("button: Show introduction");
             Assert.True(phone.Screen.Shows("title: Introduction"), phone.Screen.ToString());
         }
+
+        [Fact]
+        public void J28_J29_ProfileShowsTheContactAndThePictureIsTakenSavedAndDeleted()
+        {
+            using var phone = new Phone();
+            var screen = phone.SignIn("trainer");
+            screen.Tap("button: File: menu_white");
+            screen.Tap("Anna Berger");
+            Assert.True(screen.Shows("Street | Ringstrasse 1") && screen.Shows("Place | Vienna"), screen.ToString());
+
+            string photo = System.IO.Path.Combine(phone.Data, "photo.png");
+            using (var bitmap = new SkiaSharp.SKBitmap(40, 30))
+            using (var file = System.IO.File.Create(photo))
+                bitmap.Encode(file, SkiaSharp.SKEncodedImageFormat.Png, 100);
+            screen.Tap("Change profile picture");
+            Plugin.Permissions.CrossPermissions.Granted.Remove(Plugin.Permissions.Abstractions.Permission.Storage); // on Android the storage permission decides
+            screen.Tap(screen.Items.Last().Number);
+            screen.Answer(AppResources.TakeImage);
+            Assert.Contains(AppResources.NoCameraContent, Alert(phone));
+            screen.Back();
+            Plugin.Permissions.CrossPermissions.Granted.Add(Plugin.Permissions.Abstractions.Permission.Storage);
+
+            AppTrainer.Host.HostApp.Photo(photo);
+            screen.Tap(screen.Items.Last().Number);
+            screen.Answer(AppResources.TakeImage);
+            screen.Tap("button: Save");
+            Assert.Contains(AppResources.ImageSavedContent, Alert(phone));
+            Assert.NotNull(SkiaSharp.SKBitmap.Decode(phone.Store.Images["c0000000-0000-0000-0000-000000000001"]));
+            screen.Answer(AppResources.Ok);
+
+            screen.Tap(screen.Items.Last().Number);
+            screen.Answer(AppResources.DeleteImage);
+            Assert.Contains(AppResources.ImageDeletedContent, Alert(phone));
+            Assert.False(phone.Store.Images.ContainsKey("c0000000-0000-0000-0000-000000000001"));
+        }
     }
 }
