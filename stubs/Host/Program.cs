@@ -38,10 +38,8 @@ namespace AppTrainer.Host
             var screen = _previous = new Screen(platform);
 
             // The phone's push registration keeps its token where the app reads it.
-            Akavache.BlobCache.UserAccount.GetObject<string>("trainer_push_token").Catch(System.Reactive.Linq.Observable.Return<string>(null))
-                .SelectMany(token => token != null ? System.Reactive.Linq.Observable.Return(System.Reactive.Unit.Default)
-                    : Akavache.BlobCache.UserAccount.InsertObject("trainer_push_token", "phone-" + Guid.NewGuid().ToString("N")))
-                .Wait();
+            if (BlobCache.UserAccount.GetObject<string>("trainer_push_token").Catch(Observable.Return<string>(null)).Wait() == null)
+                BlobCache.UserAccount.InsertObject("trainer_push_token", "phone-" + Guid.NewGuid().ToString("N")).Wait();
 
             Application app = createApp != null ? createApp() : CreateApp();
             Application.Current = app;
