@@ -116,7 +116,7 @@ namespace AppTrainer.Tests
         }
 
         [Fact]
-        public void J5_NoContactMailAsksForOneAndAbortSignsOut()
+        public void J5_NoContactMailAsksForOneAbortSignsOutAndAValidMailLeadsOn()
         {
             using var phone = new Phone();
             phone.SignIn("nomail");
@@ -124,6 +124,14 @@ namespace AppTrainer.Tests
             phone.Screen.Tap("button: " + AppResources.Abort);
             Assert.True(phone.Screen.Shows("button: Login"), phone.Screen.ToString());
             Assert.Null(DataController.DataManagerComp.Instance.EsAuthManager.GetAuthUserAsync().Result);
+
+            phone.Screen.Type("entry: (Password)", "nomail"); // user name and server stay filled in
+            phone.Screen.Tap("button: Login");
+            phone.Screen.Type("entry: (Email address)", "dora@example.org");
+            phone.Screen.Tap("button: " + AppResources.accept_changes);
+            Assert.Contains(AppResources.saved_changes, Alert(phone));
+            phone.Screen.Answer(AppResources.Ok);
+            Assert.True(phone.Screen.Shows("label: Dashboard"), phone.Screen.ToString());
         }
 
         [Fact]
@@ -140,7 +148,7 @@ namespace AppTrainer.Tests
         }
 
         [Fact]
-        public void J30_SettingsShowVersionsAndSendATestPush()
+        public void J30_SettingsShowVersionsTestPushAndPushSwitch()
         {
             using var phone = new Phone();
             phone.SignIn("trainer");
@@ -149,6 +157,14 @@ namespace AppTrainer.Tests
             Assert.True(phone.Screen.Shows("label: 1.0.0 (10000)") && phone.Screen.Shows("label: 2021/27") && phone.Screen.Shows("button: Change password"), phone.Screen.ToString());
             phone.Screen.Tap("button: Test push notification");
             Assert.Single(phone.Store.TestPushes);
+            Assert.True(phone.Screen.Shows("The test notification was sent successfully."), phone.Screen.ToString());
+            phone.Screen.Back();
+
+            // The push switch deregisters the phone's token and registers it again.
+            phone.Screen.Tap("switch: on");
+            Assert.Empty(phone.Store.PushRegistrations);
+            phone.Screen.Tap("switch: off");
+            Assert.Single(phone.Store.PushRegistrations);
         }
 
         [Fact]
@@ -181,6 +197,26 @@ namespace AppTrainer.Tests
             }
             Assert.True(phone.Screen.Shows("label: 2021/27"), phone.Screen.ToString());
             Assert.Equal("secret1", phone.Store.FindUser("trainer").Password);
+        }
+
+        [Fact]
+        public void J6_ChangeMailFromSettings()
+        {
+            using var phone = new Phone();
+            phone.SignIn("trainer");
+            phone.Screen.Tap("button: File: menu_white");
+            phone.Screen.Tap("More");
+            phone.Screen.Tap("button: Change email address");
+            foreach (var (mail, password, message) in new[] { ("anna.berger@example.org", "trainer", AppResources.ErrorVerificationMailEqual), ("anna@example.org", "wrong", AppResources.ErrorPasswordNotCorrect), ("anna@example.org", "trainer", AppResources.saved_changes) })
+            {
+                phone.Screen.Type(7, mail);
+                phone.Screen.Type(9, password);
+                phone.Screen.Tap("button: " + AppResources.accept_changes);
+                Assert.Contains(message, Alert(phone));
+                phone.Screen.Answer(AppResources.Ok);
+            }
+            Assert.True(phone.Screen.Shows("button: Change email address"), phone.Screen.ToString());
+            Assert.Equal("anna@example.org", phone.Store.Contact("c0000000-0000-0000-0000-000000000001").EMail);
         }
 
         [Fact]
