@@ -21,12 +21,6 @@ namespace Plugin.Media
 
         private class MediaImplementation : IMedia
         {
-            public bool IsCameraAvailable => true;
-
-            public bool IsTakePhotoSupported => true;
-
-            public bool IsPickPhotoSupported => true;
-
             public Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options) => Task.FromResult(Next());
 
             public Task<MediaFile> PickPhotoAsync(PickMediaOptions options = null) => Task.FromResult(Next());
@@ -94,12 +88,6 @@ namespace Plugin.Media.Abstractions
 
     public interface IMedia
     {
-        bool IsCameraAvailable { get; }
-
-        bool IsTakePhotoSupported { get; }
-
-        bool IsPickPhotoSupported { get; }
-
         Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options);
 
         Task<MediaFile> PickPhotoAsync(PickMediaOptions options = null);

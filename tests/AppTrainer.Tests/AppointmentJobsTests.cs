@@ -40,7 +40,7 @@ namespace AppTrainer.Tests
             var talk = OpenFromCalendar(phone, screen);
             Assert.True(screen.Shows("label: Room 3.10"), screen.ToString());
             Assert.True(screen.Shows("label: Scheduled"));
-            screen.Tap("tap: Canceled");
+            screen.Tap("button: Canceled");
             screen.Tap("button: Save");
             Assert.Equal(3, talk.EventStatus);
             Assert.True(screen.Shows("label: Canceled"), screen.ToString());

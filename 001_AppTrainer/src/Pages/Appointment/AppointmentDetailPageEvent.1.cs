@@ -127,15 +127,8 @@ namespace AppTrainer.Pages.Appointment
                 Color.FromHex(App.AppConfiguration.AppStyle.LightMode.StandardColors.Text.Primary),
                 Color.FromHex(App.AppConfiguration.AppStyle.DarkMode.StandardColors.Text.Primary));
 
-            segmentedControl = new SfSegmentedControl { SelectedIndex = -1 };
-
-            // The segments share a primary-coloured background that shows through the 1-wide gaps
-            // as their border. Rejected reads "suspended" for past events and "canceled" for
-            // coming ones, as the event's own state text does.
-            Grid segments = new Grid { Margin = new Thickness(0, 10, 0, 0), Padding = 1, ColumnSpacing = 1 };
-            segments.SetAppThemeColor(BackgroundColorProperty,
-                Color.FromHex(App.AppConfiguration.AppStyle.LightMode.Global.PrimaryColor),
-                Color.FromHex(App.AppConfiguration.AppStyle.DarkMode.Global.PrimaryColor));
+            // Rejected reads "suspended" for past events and "canceled" for coming ones, as the
+            // event's own state text does.
             string[] texts =
             {
                 AppResources.confirmed,
@@ -143,44 +136,29 @@ namespace AppTrainer.Pages.Appointment
                 _currentEvent.From < DateTime.Now ? AppResources.suspended : AppResources.canceled
             };
 
-            for (int i = 0; i < texts.Length; i++)
+            segmentedControl = new SfSegmentedControl
             {
-                int index = i;
-                var segment = new Label
-                {
-                    StyleId = "appointment_event_state_segment",
-                    AutomationId = "appointment_event_state_segment",
-                    Text = texts[i],
-                    HorizontalTextAlignment = TextAlignment.Center,
-                    VerticalTextAlignment = TextAlignment.Center,
-                    FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
-                    Padding = new Thickness(5, 8),
-                    MaxLines = 1,
-                    LineBreakMode = LineBreakMode.TailTruncation
-                };
-                segment.SetAppThemeColor(BackgroundColorProperty,
-                    Color.FromHex(App.AppConfiguration.AppStyle.LightMode.StandardColors.Background.Primary),
-                    Color.FromHex(App.AppConfiguration.AppStyle.DarkMode.StandardColors.Background.Primary));
-                segment.SetAppThemeColor(Label.TextColorProperty,
-                    Color.FromHex(App.AppConfiguration.AppStyle.LightMode.Global.PrimaryColor),
-                    Color.FromHex(App.AppConfiguration.AppStyle.DarkMode.Global.PrimaryColor));
-                segment.GestureRecognizers.Add(new TapGestureRecognizer
-                {
-                    Command = new Command(() =>
-                    {
-                        segmentedControl.SelectedIndex = index;
-                        newState = (int)stateSegments[index];
-                        OpenConfirmPopupState(AppResources.change_state_2, _currentEvent.DescriptionString,
-                            string.Format(AppResources.change_state, texts[index]), true);
-                    })
-                });
+                Margin = new Thickness(0, 10, 0, 0),
+                ItemsSource = texts,
+                SelectedIndex = -1
+            };
 
-                segments.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
-                segments.Children.Add(segment, i, 0);
-            }
+            // The popups set SelectedIndex back to -1 when they close, which is no new choice.
+            segmentedControl.SelectionChanged += (sender, e) =>
+            {
+                int index = segmentedControl.SelectedIndex;
+                if (index < 0)
+                {
+                    return;
+                }
+
+                newState = (int)stateSegments[index];
+                OpenConfirmPopupState(AppResources.change_state_2, _currentEvent.DescriptionString,
+                    string.Format(AppResources.change_state, texts[index]), true);
+            };
 
             stateGrid.Children.Add(state, 0, 0);
-            stateGrid.Children.Add(segments, 0, 1);
+            stateGrid.Children.Add(segmentedControl, 0, 1);
 
             return stateGrid;
         }
