@@ -58,6 +58,10 @@ namespace AppTrainer.Host
         /// <summary>The next camera or gallery pick returns this file.</summary>
         public static void Photo(string file) => Plugin.Media.CrossMedia.NextPhotoPath = file;
 
+        /// <summary>A tap on the app's notification of this type ("message", "appointment"): the phone keeps the type
+        /// where MainPage reads it when it is built (the app starts, or is started again, next).</summary>
+        public static void OpenNotification(string type) => Plugin.Settings.CrossSettings.Current.AddOrUpdateValue(Register.PUSH_MESSAGE_TYPE, type);
+
         /// <summary>An incoming push notification, handed to the app as the phone's push receiver does; the notification it
         /// builds is what the phone would show.</summary>
         public static InstantNotification Push(string type, string payload)
@@ -73,6 +77,9 @@ namespace AppTrainer.Host
     {
         public static void Main(string[] args)
         {
+            // `--notification TYPE`: the app starts from a tap on its notification of that type.
+            if (args.Length == 2 && args[0] == "--notification")
+                HostApp.OpenNotification(args[1]);
             var screen = HostApp.Start();
             Console.WriteLine(screen);
             string line;

@@ -159,5 +159,85 @@ namespace AppTrainer.Tests
             var annual = phone.Store.Series.Values.Single(s => s.Reason == "Annual");
             Assert.Equal((summer.Month, summer.Day, summer.AddDays(13).Month, summer.AddDays(13).Day), (annual.StartDayMonth?.Month, annual.StartDayMonth?.Day, annual.EndDayMonth?.Month, annual.EndDayMonth?.Day));
         }
+
+
+        [Fact]
+        public void J21_PullToRefreshReloadsTheListFromTheServer()
+        {
+            using var phone = new Phone();
+            var screen = OpenMenu(phone, "Instructor dates");
+            var added = new AppTrainer.Server.InstructorSeries { Id = Guid.NewGuid(), Owner = "c0000000-0000-0000-0000-000000000001" };
+            added.Apply(new Dictionary<string, string> { ["reason"] = "Added on the server", ["startSingleDate"] = DateTime.Today.AddDays(3).ToString("yyyy-MM-dd") });
+            phone.Store.Series[added.Id] = added;
+            Assert.False(screen.Shows("Added on the server"));
+
+            Descendants(screen.Page).OfType<Syncfusion.SfPullToRefresh.XForms.SfPullToRefresh>().Single().StartRefresh();
+            screen.WaitIdle();
+            Assert.True(screen.Shows("| all day | Added on the server"), screen.ToString());
+        }
+
+        [Fact]
+        public void J22_ADateBeyondTheShownRangeGivesAHintAndCancellingChangesAsksFirst()
+        {
+            using var phone = new Phone();
+            var screen = OpenMenu(phone, "Instructor dates");
+            screen.Tap("button: New instructor date");
+            screen.Type("editor: (Reason)", "Sabbatical");
+            // The seed's period is 26 weeks.
+            var far = DateTime.Today.AddDays(200);
+            screen.Type(5, Typed(far));
+            screen.Type(7, Typed(far));
+            screen.Tap("button: Save");
+            Assert.True(screen.Shows("This instructor date is not visible to others."), screen.ToString());
+            Assert.Contains(phone.Store.Series.Values, s => s.Reason == "Sabbatical" && s.StartSingleDate == far);
+            screen.Tap("button: OK");
+
+            screen.Tap("button: New instructor date");
+            screen.Type("editor: (Reason)", "Draft");
+            screen.Tap("button: Cancel");
+            Assert.True(screen.Shows("Discard the new instructor date?"), screen.ToString());
+        }
+
+        [Fact]
+        public void J23_ASeriesEntryGivesTheEditHint()
+        {
+            using var phone = new Phone();
+            var screen = OpenMenu(phone, "Instructor dates");
+            screen.Tap("Team meeting");
+            Assert.True(screen.Shows("This instructor date cannot be edited."), screen.ToString());
+        }
+
+        [Fact]
+        public void J11_HttpsLinksInAMessageOpenInTheBrowserOthersStayInTheView()
+        {
+            using var phone = new Phone();
+            var screen = OpenMenu(phone, "Messages");
+            screen.Tap("Trainer meeting");
+            var web = (IWebViewController)Descendants(screen.Page).OfType<WebView>().Single();
+            var link = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, null, "https://example.org/agenda");
+            web.SendNavigating(link);
+            Assert.True(link.Cancel);
+            Assert.Equal(new Uri("https://example.org/agenda"), Xamarin.Essentials.Launcher.Opened.Last());
+
+            var plain = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, null, "http://example.org/plain");
+            web.SendNavigating(plain);
+            Assert.False(plain.Cancel);
+            Assert.DoesNotContain(new Uri("http://example.org/plain"), Xamarin.Essentials.Launcher.Opened);
+        }
+
+        [Fact]
+        public void J27_AStartFromANotificationOpensTheMessagesOrTheUpdates()
+        {
+            using var phone = new Phone();
+            phone.SignIn("trainer");
+            HostApp.OpenNotification("message");
+            var screen = phone.Start();
+            Assert.True(screen.Shows("label: Messages") && screen.Shows("Trainer meeting"), screen.ToString());
+
+            HostApp.OpenNotification("appointment");
+            screen = phone.Start();
+            Assert.True(screen.Shows("label: Updates"), screen.ToString());
+            Assert.False(screen.Shows("Trainer meeting"), screen.ToString());
+        }
     }
 }
