@@ -239,5 +239,20 @@ namespace AppTrainer.Tests
             Assert.True(screen.Shows("label: Updates"), screen.ToString());
             Assert.False(screen.Shows("Trainer meeting"), screen.ToString());
         }
+
+        [Fact]
+        public void PushBehaviourChoosesNewSubscriberOrNoRegistration()
+        {
+            foreach (var (behaviour, registered) in new[] { (0, true), (2, false) })
+            {
+                using var phone = new Phone();
+                phone.Store.Options.PushBehavior = behaviour;
+                phone.Store.PushSubscribers.Clear();
+                phone.SignIn("trainer");
+                // 0: the phone is sent as a new mobile subscriber; any other value but 1 registers nothing.
+                Assert.Equal(registered, phone.Store.PushSubscribers.Contains("a0000000-0000-0000-0000-000000000001"));
+                Assert.Equal(registered, phone.Store.PushRegistrations.Count == 1);
+            }
+        }
     }
 }
