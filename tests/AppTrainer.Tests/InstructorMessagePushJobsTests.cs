@@ -26,11 +26,15 @@ namespace AppTrainer.Tests
             new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(Descendants));
 
         [Fact]
-        public void J21J22_ListGroupedByMonthAndAWeeklyDateCreatedThroughThePopup()
+        public void J21J22_ListGroupedByMonthLoadsMoreAndAWeeklyDateCreatedThroughThePopup()
         {
             using var phone = new Phone();
             var screen = OpenMenu(phone, "Instructor dates");
             Assert.True(screen.Shows("label: " + DateTime.Today.AddMonths(1).ToString("MMMM yyyy")), screen.ToString());
+            string later = "label: " + DateTime.Today.AddMonths(14).ToString("MMMM yyyy");
+            Assert.False(screen.Shows(later), screen.ToString());
+            screen.Tap("button: Load more");
+            Assert.True(screen.Shows(later), screen.ToString());
 
             screen.Tap("button: New instructor date");
             screen.Type("editor: (Reason)", "Course prep");
