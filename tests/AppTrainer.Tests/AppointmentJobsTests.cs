@@ -89,5 +89,29 @@ namespace AppTrainer.Tests
             Assert.True(screen.Shows("title: Details"), screen.ToString());
             Assert.True(screen.Shows("Practice visit"));
         }
+
+        [Fact]
+        public void ScannedParticipantIsConfirmedAndUnreadableTextIsRejected()
+        {
+            using var phone = new Phone();
+            var screen = phone.SignIn("trainer");
+            var talk = OpenFromCalendar(phone, screen);
+            screen.Tap("toolbar: ");
+            Assert.True(screen.Shows("Scan QR code"), screen.ToString());
+            Scan(screen, "hello");
+            Scan(screen, "{\"contactId\":\"c0000000-0000-0000-0000-000000000005\"}"); // no participant here
+            Assert.DoesNotContain(talk.Students, s => s.ParticipationConfirmed == true);
+            Scan(screen, "{\"contactId\":\"" + talk.Students[0].StudentId + "\"}");
+            Assert.True(talk.Students[0].ParticipationConfirmed);
+        }
+
+        /// <summary>The camera reads text; a result mark shows for 1.5 s before scanning resumes.</summary>
+        static void Scan(Host.Screen screen, string text)
+        {
+            Host.HostApp.Scan(text);
+            screen.WaitIdle();
+            System.Threading.Thread.Sleep(1700);
+            screen.WaitIdle();
+        }
     }
 }
