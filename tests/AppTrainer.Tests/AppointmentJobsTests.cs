@@ -113,5 +113,55 @@ namespace AppTrainer.Tests
             System.Threading.Thread.Sleep(1700);
             screen.WaitIdle();
         }
+
+        [Fact]
+        public void DashboardRowOpensAnInstructorDate()
+        {
+            using var phone = new Phone();
+            var screen = phone.SignIn("trainer");
+            screen.Tap("Doctor's appointment");
+            Assert.True(screen.Shows("label: Instructor dates"), screen.ToString());
+            Assert.True(screen.Shows("label: 14:00 - 16:00 o'clock"));
+            Assert.True(screen.Shows("label: " + DateTime.Today.AddDays(2).ToString("dddd, d. MMMM yyyy")));
+        }
+
+        [Fact]
+        public void SingleAppointmentShowsItsStudentsAndItsFacilityOpensPhoneMailAndWeb()
+        {
+            using var phone = new Phone();
+            var screen = phone.SignIn("trainer");
+            screen.Tap("Practice visit");
+            Assert.True(screen.Shows("label: Office 12"), screen.ToString());
+            Assert.True(screen.Shows("Eva Frank") && screen.Shows("Greta Lang"));
+            screen.Tap("Area | Care home Linz");
+            Assert.True(Eventually(screen, "label: Hauptplatz 5"), screen.ToString()); // the facility is fetched outside the UI's async work
+            screen.Tap("+43 732 1234");
+            screen.Tap("office@care-home.example.org");
+            screen.Tap("https://care-home.example.org");
+            var opened = Xamarin.Essentials.Launcher.Opened.TakeLast(3).Select(u => u.ToString()).ToArray();
+            Assert.Equal(new[] { "tel:+437321234", "mailto:office@care-home.example.org", "https://care-home.example.org/" }, opened);
+        }
+
+        /// <summary>Waits up to 5 s for the text, for data that arrives through a subscription the screen cannot wait for.</summary>
+        static bool Eventually(Host.Screen screen, string text)
+        {
+            for (int i = 0; i < 50 && !screen.Shows(text); i++)
+            {
+                System.Threading.Thread.Sleep(100);
+                screen.WaitIdle();
+            }
+            return screen.Shows(text);
+        }
+
+        [Fact]
+        public void PracticalTrainingUnitShowsItsAssessment()
+        {
+            using var phone = new Phone();
+            var screen = phone.SignIn("trainer");
+            screen.Tap("Wound care");
+            Assert.True(screen.Shows("label: Surgery"), screen.ToString());
+            screen.Tap("Assessment | ");
+            Assert.True(screen.Shows("tap: Assessment") && !screen.Shows("label: Surgery"), screen.ToString()); // the popup over the page
+        }
     }
 }
