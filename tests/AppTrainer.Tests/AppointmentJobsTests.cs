@@ -163,5 +163,25 @@ namespace AppTrainer.Tests
             screen.Tap("Assessment | ");
             Assert.True(screen.Shows("tap: Assessment") && !screen.Shows("label: Surgery"), screen.ToString()); // the popup over the page
         }
+
+        [Fact]
+        public void ChangeLogHasNewChangedAndDeletedAppointments()
+        {
+            using var phone = new Phone();
+            phone.SignIn("trainer", rememberMe: true);
+            phone.Store.Events.First(e => e.Description == "Pharmacology").Begin = DateTime.Today.AddDays(5).AddHours(7);
+            phone.Store.Events.RemoveAll(e => e.Description == "Team day");
+            phone.Store.Events.Add(new Server.Event { Id = Guid.NewGuid(), Description = "Nutrition", Begin = DateTime.Today.AddDays(6).AddHours(9),
+                End = DateTime.Today.AddDays(6).AddHours(11), Owners = { "c0000000-0000-0000-0000-000000000001" } });
+            // Each restart signs in again and loads the dashboard's month: the first one's cached copy is checked while its
+            // fresh copy arrives (the log's guard drops that one), the second one's cached copy then holds the changes.
+            phone.Start();
+            var screen = phone.Start();
+            screen.Tap("tap: Updates | ");
+            Assert.True(screen.Shows("Deleted | Calendar was updated | Event deleted: Team day"), screen.ToString());
+            Assert.True(screen.Shows("Updated | Pharmacology was updated | Previous date: "));
+            screen.Tap("Created | Calendar was updated"); // the newest: a single new event opens its page
+            Assert.True(screen.Shows("Nutrition"), screen.ToString());
+        }
     }
 }
