@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Xunit;
 
@@ -98,21 +99,27 @@ namespace AppTrainer.Tests
             var talk = OpenFromCalendar(phone, screen);
             screen.Tap("toolbar: ");
             Assert.True(screen.Shows("Scan QR code"), screen.ToString());
-            Scan(screen, "hello");
-            Scan(screen, "{\"contactId\":\"c0000000-0000-0000-0000-000000000005\"}"); // no participant here
+            Assert.Contains("fail", Scan(screen, "hello"), StringComparison.OrdinalIgnoreCase);
+            Assert.Contains("fail", Scan(screen, "{\"contactId\":\"c0000000-0000-0000-0000-000000000005\"}"), StringComparison.OrdinalIgnoreCase); // no participant here
             Assert.DoesNotContain(talk.Students, s => s.ParticipationConfirmed == true);
-            Scan(screen, "{\"contactId\":\"" + talk.Students[0].StudentId + "\"}");
+            Assert.Contains("check", Scan(screen, "{\"contactId\":\"" + talk.Students[0].StudentId + "\"}"), StringComparison.OrdinalIgnoreCase);
             Assert.True(talk.Students[0].ParticipationConfirmed);
         }
 
-        /// <summary>The camera reads text; a result mark shows for 1.5 s before scanning resumes.</summary>
-        static void Scan(Host.Screen screen, string text)
+        /// <summary>The camera reads text; returns the image of the result mark, which shows for 1.5 s before scanning resumes.</summary>
+        static string Scan(Host.Screen screen, string text)
         {
             Host.HostApp.Scan(text);
             screen.WaitIdle();
+            var mark = Images(Xamarin.Forms.Application.Current.MainPage.Navigation.ModalStack.LastOrDefault()).FirstOrDefault() ?? "";
             System.Threading.Thread.Sleep(1700);
             screen.WaitIdle();
+            return mark;
         }
+
+        static IEnumerable<string> Images(Xamarin.Forms.Element e) => e == null ? Enumerable.Empty<string>()
+            : (e is Xamarin.Forms.Image { Source: Xamarin.Forms.FileImageSource f } ? new[] { f.File } : new string[0])
+                .Concat(((Xamarin.Forms.IElementController)e).LogicalChildren.SelectMany(Images));
 
         [Fact]
         public void DashboardRowOpensAnInstructorDate()
