@@ -129,7 +129,7 @@ namespace AppTrainer.Tests
             screen.Tap("Doctor's appointment");
             Assert.True(screen.Shows("label: Instructor dates"), screen.ToString());
             Assert.True(screen.Shows("label: 14:00 - 16:00 o'clock"));
-            Assert.True(screen.Shows("label: " + DateTime.Today.AddDays(2).ToString("dddd, d. MMMM yyyy")));
+            Assert.True(screen.Shows("label: " + DateTime.Today.AddDays(2).ToString("dddd, dd. MMMM yyyy")));
         }
 
         [Fact]
