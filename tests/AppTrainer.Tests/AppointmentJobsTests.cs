@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Xunit;
 
@@ -88,6 +89,129 @@ namespace AppTrainer.Tests
             screen.Tap("New single appointment");
             Assert.True(screen.Shows("title: Details"), screen.ToString());
             Assert.True(screen.Shows("Practice visit"));
+        }
+
+        [Fact]
+        public void ScannedParticipantIsConfirmedAndUnreadableTextIsRejected()
+        {
+            using var phone = new Phone();
+            var screen = phone.SignIn("trainer");
+            var talk = OpenFromCalendar(phone, screen);
+            screen.Tap("toolbar: ");
+            Assert.True(screen.Shows("Scan QR code"), screen.ToString());
+            Assert.Contains("fail", Scan(screen, "hello"), StringComparison.OrdinalIgnoreCase);
+            Assert.Contains("fail", Scan(screen, "{\"contactId\":\"c0000000-0000-0000-0000-000000000005\"}"), StringComparison.OrdinalIgnoreCase); // no participant here
+            Assert.DoesNotContain(talk.Students, s => s.ParticipationConfirmed == true);
+            Assert.Contains("check", Scan(screen, "{\"contactId\":\"" + talk.Students[0].StudentId + "\"}"), StringComparison.OrdinalIgnoreCase);
+            Assert.True(talk.Students[0].ParticipationConfirmed);
+        }
+
+        /// <summary>The camera reads text; returns the image of the result mark, which shows for 1.5 s before scanning resumes.</summary>
+        static string Scan(Host.Screen screen, string text)
+        {
+            Host.HostApp.Scan(text);
+            screen.WaitIdle();
+            var mark = Images(Xamarin.Forms.Application.Current.MainPage.Navigation.ModalStack.LastOrDefault()).FirstOrDefault() ?? "";
+            System.Threading.Thread.Sleep(1700);
+            screen.WaitIdle();
+            return mark;
+        }
+
+        static IEnumerable<string> Images(Xamarin.Forms.Element e) => e == null ? Enumerable.Empty<string>()
+            : (e is Xamarin.Forms.Image { Source: Xamarin.Forms.FileImageSource f } ? new[] { f.File } : new string[0])
+                .Concat(((Xamarin.Forms.IElementController)e).LogicalChildren.SelectMany(Images));
+
+        [Fact]
+        public void DashboardRowOpensAnInstructorDate()
+        {
+            using var phone = new Phone();
+            var screen = phone.SignIn("trainer");
+            screen.Tap("Doctor's appointment");
+            Assert.True(screen.Shows("label: Instructor dates"), screen.ToString());
+            Assert.True(screen.Shows("label: 14:00 - 16:00 o'clock"));
+            Assert.True(screen.Shows("label: " + DateTime.Today.AddDays(2).ToString("dddd, dd. MMMM yyyy")));
+        }
+
+        [Fact]
+        public void SingleAppointmentShowsItsStudentsAndItsFacilityOpensPhoneMailAndWeb()
+        {
+            using var phone = new Phone();
+            var screen = phone.SignIn("trainer");
+            screen.Tap("Practice visit");
+            Assert.True(screen.Shows("label: Office 12"), screen.ToString());
+            Assert.True(screen.Shows("Eva Frank") && screen.Shows("Greta Lang"));
+            screen.Tap("Area | Care home Linz");
+            Assert.True(Eventually(screen, "label: Hauptplatz 5"), screen.ToString()); // the facility is fetched outside the UI's async work
+            screen.Tap("+43 732 1234");
+            screen.Tap("office@care-home.example.org");
+            screen.Tap("https://care-home.example.org");
+            var opened = Xamarin.Essentials.Launcher.Opened.TakeLast(3).Select(u => u.ToString()).ToArray();
+            Assert.Equal(new[] { "tel:+437321234", "mailto:office@care-home.example.org", "https://care-home.example.org/" }, opened);
+        }
+
+        /// <summary>Waits up to 5 s for the text, for data that arrives through a subscription the screen cannot wait for.</summary>
+        static bool Eventually(Host.Screen screen, string text)
+        {
+            for (int i = 0; i < 50 && !screen.Shows(text); i++)
+            {
+                System.Threading.Thread.Sleep(100);
+                screen.WaitIdle();
+            }
+            return screen.Shows(text);
+        }
+
+        [Fact]
+        public void PracticalTrainingUnitShowsItsAssessment()
+        {
+            using var phone = new Phone();
+            var screen = phone.SignIn("trainer");
+            screen.Tap("Wound care");
+            Assert.True(screen.Shows("label: Surgery"), screen.ToString());
+            screen.Tap("Assessment | ");
+            Assert.True(screen.Shows("tap: Assessment") && !screen.Shows("label: Surgery"), screen.ToString()); // the popup over the page
+        }
+
+        [Fact]
+        public void ChangeLogHasNewChangedAndDeletedAppointments()
+        {
+            using var phone = new Phone();
+            phone.SignIn("trainer", rememberMe: true);
+            phone.Store.Events.First(e => e.Description == "Pharmacology").Begin = DateTime.Today.AddDays(5).AddHours(7);
+            phone.Store.Events.RemoveAll(e => e.Description == "Team day");
+            phone.Store.Events.Add(new Server.Event { Id = Guid.NewGuid(), Description = "Nutrition", Begin = DateTime.Today.AddDays(6).AddHours(9),
+                End = DateTime.Today.AddDays(6).AddHours(11), Owners = { "c0000000-0000-0000-0000-000000000001" } });
+            // Each restart signs in again and loads the dashboard's month: the first one's cached copy is checked while its
+            // fresh copy arrives (the log's guard drops that one), the second one's cached copy then holds the changes.
+            phone.Start();
+            var screen = phone.Start();
+            screen.Tap("tap: Updates | ");
+            Assert.True(screen.Shows("Deleted | Calendar was updated | Event deleted: Team day"), screen.ToString());
+            Assert.True(screen.Shows("Updated | Pharmacology was updated | Previous date: "));
+            screen.Tap("Created | Calendar was updated"); // the newest: a single new event opens its page
+            Assert.True(screen.Shows("Nutrition"), screen.ToString());
+        }
+
+        [Fact]
+        public void EventPageControlsFollowTheState()
+        {
+            using var phone = new Phone();
+            var screen = phone.SignIn("trainer");
+            // Scheduled (ahead): scan tool, "Canceled" as third segment, no participants button, the QR section (its share
+            // button) below the participants.
+            screen.Tap("Talking to relatives (Communication)");
+            Assert.True(screen.Shows("toolbar: ") && screen.Shows("label: Scheduled") && screen.Shows("tap: Canceled"), screen.ToString());
+            Assert.True(screen.Find("button: ").Number > screen.Find("label: Participants").Number);
+            screen.Back();
+            // Canceled: no scan tool, no participants button, no QR section.
+            screen.Tap("Pharmacology");
+            Assert.True(screen.Shows("label: Canceled") && !screen.Shows("toolbar: ") && !screen.Shows("button: "), screen.ToString());
+            screen.Back();
+            // Unconfirmed (begun): "Suspended" as third segment, the participants button, no scan tool, no QR section.
+            screen.Tap("Recent events | 2");
+            screen.Tap("Resuscitation (First aid)");
+            Assert.True(screen.Shows("label: Unconfirmed") && screen.Shows("tap: Suspended") && !screen.Shows("toolbar: "), screen.ToString());
+            Assert.True(screen.Find("button: ").Number < screen.Find("label: Participants").Number);
+            Assert.Single(screen.ToString().Split('\n'), l => l.EndsWith("button: "));
         }
     }
 }
