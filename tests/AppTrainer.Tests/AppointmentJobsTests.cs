@@ -196,22 +196,23 @@ namespace AppTrainer.Tests
         {
             using var phone = new Phone();
             var screen = phone.SignIn("trainer");
+            // The participants and QR share buttons are the buttons without text (the state segments have theirs).
+            List<Host.ScreenItem> bare() => screen.Items.Where(i => i.Kind == "button" && i.Text == "").ToList();
             // Scheduled (ahead): scan tool, "Canceled" as third segment, no participants button, the QR section (its share
             // button) below the participants.
             screen.Tap("Talking to relatives (Communication)");
-            Assert.True(screen.Shows("toolbar: ") && screen.Shows("label: Scheduled") && screen.Shows("tap: Canceled"), screen.ToString());
-            Assert.True(screen.Find("button: ").Number > screen.Find("label: Participants").Number);
+            Assert.True(screen.Shows("toolbar: ") && screen.Shows("label: Scheduled") && screen.Shows("button: Canceled"), screen.ToString());
+            Assert.True(bare().Single().Number > screen.Find("label: Participants").Number);
             screen.Back();
             // Canceled: no scan tool, no participants button, no QR section.
             screen.Tap("Pharmacology");
-            Assert.True(screen.Shows("label: Canceled") && !screen.Shows("toolbar: ") && !screen.Shows("button: "), screen.ToString());
+            Assert.True(screen.Shows("label: Canceled") && !screen.Shows("toolbar: ") && bare().Count == 0, screen.ToString());
             screen.Back();
             // Unconfirmed (begun): "Suspended" as third segment, the participants button, no scan tool, no QR section.
             screen.Tap("Recent events | 2");
             screen.Tap("Resuscitation (First aid)");
-            Assert.True(screen.Shows("label: Unconfirmed") && screen.Shows("tap: Suspended") && !screen.Shows("toolbar: "), screen.ToString());
-            Assert.True(screen.Find("button: ").Number < screen.Find("label: Participants").Number);
-            Assert.Single(screen.ToString().Split('\n'), l => l.EndsWith("button: "));
+            Assert.True(screen.Shows("label: Unconfirmed") && screen.Shows("button: Suspended") && !screen.Shows("toolbar: "), screen.ToString());
+            Assert.True(bare().Single().Number < screen.Find("label: Participants").Number);
         }
     }
 }
