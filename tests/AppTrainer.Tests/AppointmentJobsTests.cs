@@ -175,15 +175,14 @@ namespace AppTrainer.Tests
         public void ChangeLogHasNewChangedAndDeletedAppointments()
         {
             using var phone = new Phone();
-            phone.SignIn("trainer", rememberMe: true);
+            var screen = phone.SignIn("trainer");
             phone.Store.Events.First(e => e.Description == "Pharmacology").Begin = DateTime.Today.AddDays(5).AddHours(7);
             phone.Store.Events.RemoveAll(e => e.Description == "Team day");
             phone.Store.Events.Add(new Server.Event { Id = Guid.NewGuid(), Description = "Nutrition", Begin = DateTime.Today.AddDays(6).AddHours(9),
                 End = DateTime.Today.AddDays(6).AddHours(11), Owners = { "c0000000-0000-0000-0000-000000000001" } });
-            // Each restart signs in again and loads the dashboard's month: the first one's cached copy is checked while its
-            // fresh copy arrives (the log's guard drops that one), the second one's cached copy then holds the changes.
-            phone.Start();
-            var screen = phone.Start();
+            // A calendar push fetches the range and compares it with the log.
+            Assert.Equal("appointment", phone.Push("calendar", $"from:{DateTime.Today:yyyy-MM-dd},to:{DateTime.Today.AddDays(31):yyyy-MM-dd}").Type);
+            screen.WaitIdle();
             screen.Tap("tap: Updates | ");
             Assert.True(screen.Shows("Deleted | Calendar was updated | Event deleted: Team day"), screen.ToString());
             Assert.True(screen.Shows("Updated | Pharmacology was updated | Previous date: "));

@@ -119,7 +119,7 @@ namespace AppTrainer.Tests
             Assert.Matches("^gcm\\|[^|]+\\|a0000000-0000-0000-0000-000000000001\\|phone-", Assert.Single(phone.Store.PushRegistrations));
 
             phone.Store.Messages.Add(new AppTrainer.Server.Message { Id = "m9", Subject = "Room change", Content = "Room 2", SenderName = "Office", IsPublic = true, DateCreation = DateTime.Now, LastModified = DateTime.Now });
-            Assert.Equal("message", HostApp.Push("messages", "").Type);
+            Assert.Equal("message", phone.Push("messages", "").Type);
             screen.WaitIdle();
             Assert.True(screen.Shows("Messages | 4"), screen.ToString());
 
@@ -127,7 +127,7 @@ namespace AppTrainer.Tests
             visit.Begin = visit.Begin.AddHours(2);
             visit.End = visit.End.AddHours(2);
             string day = visit.Begin.ToString("yyyy-MM-dd");
-            Assert.Equal("appointment", HostApp.Push("calendar", $"from:{day},to:{day}").Type);
+            Assert.Equal("appointment", phone.Push("calendar", $"from:{day},to:{day}").Type);
             screen.WaitIdle();
             screen.Tap("Updates | ");
             Assert.True(screen.Shows("Practice visit was updated"), screen.ToString());

@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using AppTrainer.Core.DataControllerCore;
 using AppTrainer.DataController;
 using AppTrainer.Host;
+using AppTrainer.VOs;
 using AppTrainer.Server;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
@@ -65,6 +66,16 @@ namespace AppTrainer.Tests
                 Screen.Tap("Remember me");
             Screen.Tap("button: Login");
             return Screen;
+        }
+
+        /// <summary>An incoming push (the host's `push`). While the app's own background log check still runs, the log's
+        /// guard skips the push's check and no notification comes: the push is then delivered again.</summary>
+        public InstantNotification Push(string type, string payload)
+        {
+            InstantNotification notification = null;
+            for (int i = 0; i < 50 && (notification = HostApp.Push(type, payload)) == null; i++)
+                Thread.Sleep(100);
+            return notification;
         }
 
         /// <summary>What a process restart forgets: the app's singletons and the stand-ins' loaded files.</summary>
