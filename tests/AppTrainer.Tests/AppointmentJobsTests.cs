@@ -15,10 +15,117 @@ namespace AppTrainer.Tests
             screen.Tap("tap: Calendar");
             var talk = phone.Store.Events.First(e => e.Description == "Communication");
             if (talk.Begin.Month != System.DateTime.Today.Month)
-                screen.Tap(screen.Find("label: " + System.DateTime.Today.Year).Number + 1); // the forward arrow
+                Month(screen, +1);
             screen.Tap("tap: " + talk.Begin.Day + " |");
             screen.Tap("Talking to relatives (Communication)");
             return talk;
+        }
+
+        /// <summary>Taps the calendar header's arrow beside the month label: step -1 back, +1 forward.</summary>
+        static void Month(Host.Screen screen, int step) =>
+            screen.Tap(screen.Items.First(i => i.Kind == "label" && i.Text.Contains(' ') && int.TryParse(i.Text.Split(' ').Last(), out _)).Number + step);
+
+        /// <summary>The element and everything inside it.</summary>
+        static IEnumerable<Xamarin.Forms.Element> All(Xamarin.Forms.Element e) =>
+            new[] { e }.Concat(((Xamarin.Forms.IElementController)e).LogicalChildren.SelectMany(All));
+
+        /// <summary>The pull gesture on the event page.</summary>
+        static void Pull(Host.Screen screen)
+        {
+            All(screen.Page).OfType<Syncfusion.SfPullToRefresh.XForms.SfPullToRefresh>().First().StartRefresh();
+            screen.WaitIdle();
+        }
+
+        static Server.Event AddEvent(Phone phone, string name, DateTime begin)
+        {
+            var e = new Server.Event { Id = Guid.NewGuid(), Description = name, Begin = begin, End = begin.AddHours(2), LecturerStatus = 1, Owners = { "c0000000-0000-0000-0000-000000000001" } };
+            phone.Store.Events.Add(e);
+            return e;
+        }
+
+        [Fact]
+        public void CalendarArrowsLoadTheMonthsAppointments()
+        {
+            using var phone = new Phone();
+            var earlier = AddEvent(phone, "Nutrition", DateTime.Today.AddMonths(-1).AddHours(9));
+            var later = AddEvent(phone, "Geriatrics", DateTime.Today.AddMonths(1).AddHours(9));
+            var screen = phone.SignIn("trainer");
+            screen.Tap("button: File: menu_white");
+            screen.Tap("tap: Calendar");
+            Month(screen, -1);
+            screen.Tap("tap: " + earlier.Begin.Day + " |");
+            Assert.True(screen.Shows("Nutrition"), screen.ToString());
+            Month(screen, +1);
+            Month(screen, +1);
+            screen.Tap("tap: " + later.Begin.Day + " |");
+            Assert.True(screen.Shows("Geriatrics") && !screen.Shows("Nutrition"), screen.ToString());
+        }
+
+        [Fact]
+        public void EventPopupsOpenAndPullReloadsTheEvent()
+        {
+            using var phone = new Phone();
+            var screen = phone.SignIn("trainer");
+            screen.Tap("Recent events | 2");
+            screen.Tap("Resuscitation (First aid)");
+            screen.Tap("Hint | ");
+            var html = All(screen.Page).OfType<Xamarin.Forms.WebView>().Single().Source as Xamarin.Forms.HtmlWebViewSource;
+            Assert.Contains("Please bring the training dummy.", html?.Html ?? "");
+            screen.Back();
+            screen.Tap("Contents | ");
+            Assert.True(screen.Shows("Group B") && !screen.Shows("label: Room 1.04"), screen.ToString());
+            screen.Back();
+            screen.Tap("tap: Mag. Anna Berger");
+            Assert.True(screen.Shows("Dr. Iris Novak") && !screen.Shows("label: Room 1.04"), screen.ToString());
+            screen.Back();
+            phone.Store.Events.First(e => e.Description == "First aid").Room = "Room 9.99";
+            Pull(screen);
+            Assert.True(screen.Shows("label: Room 9.99"), screen.ToString());
+        }
+
+        [Fact]
+        public void PullOnAnEventTheServerNoLongerHasTellsSoAndCloses()
+        {
+            using var phone = new Phone();
+            var screen = phone.SignIn("trainer");
+            screen.Tap("Talking to relatives (Communication)");
+            phone.Store.Events.RemoveAll(e => e.Description == "Communication");
+            Pull(screen);
+            Assert.True(screen.Shows(AppTrainer.Localization.AppResources.date_not_available), screen.ToString());
+            screen.Answer(AppTrainer.Localization.AppResources.Ok);
+            Assert.False(screen.Shows("title: Details"), screen.ToString());
+        }
+
+        [Fact]
+        public void EventQrCodeEnlargesBrightAndSharesAPng()
+        {
+            using var phone = new Phone();
+            var screen = phone.SignIn("trainer");
+            screen.Tap("Talking to relatives (Communication)");
+            var brightness = Xamarin.Forms.DependencyService.Get<AppTrainer.Interfaces.IBrightnessService>();
+            screen.Tap(screen.Items.Last(i => i.Kind == "tap" && i.Text == "").Number); // the code
+            Assert.True(brightness.GetBrightness() == 1f && Xamarin.Essentials.DeviceDisplay.KeepScreenOn, screen.ToString());
+            Assert.False(screen.Shows("label: Room 3.10"));
+            screen.Back();
+            Assert.True(brightness.GetBrightness() < 1f && !Xamarin.Essentials.DeviceDisplay.KeepScreenOn);
+            screen.Tap(screen.Items.Single(i => i.Kind == "button" && i.Text == "").Number); // share
+            var file = Xamarin.Essentials.Share.Requests.Last().File.FullPath;
+            Assert.StartsWith(phone.Data, file);
+            Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, System.IO.File.ReadAllBytes(file).Take(4));
+        }
+
+        [Fact]
+        public void RecentEventsLoadMoreWithinTheServersPeriod()
+        {
+            using var phone = new Phone();
+            AddEvent(phone, "Geriatrics", DateTime.Today.AddDays(-120));
+            var screen = phone.SignIn("trainer");
+            screen.Tap("tap: Recent events | ");
+            Assert.False(screen.Shows("Geriatrics"), screen.ToString());
+            screen.Tap("button: Load more");
+            Assert.True(screen.Shows("Geriatrics"), screen.ToString());
+            screen.Tap("button: Load more"); // nothing older within 26 weeks: no more button
+            Assert.False(screen.Shows("button: Load more"), screen.ToString());
         }
 
         [Fact]
