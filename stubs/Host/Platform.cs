@@ -3,6 +3,7 @@
 // once, timers, phone font sizes and the system resources a real platform registers.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -82,6 +83,56 @@ namespace AppTrainer.Host
         }
     }
 
+    /// <summary>Work outside the UI queue that will post back: web requests in flight (HttpClient's activities) and
+    /// background work that the app started, i.e. threads that now run with the execution context that flowed from the
+    /// UI thread (Task.Run bodies and the continuations of what they await). A pending timer is not work.</summary>
+    public sealed class BackgroundWork
+    {
+        static int _requests;
+        static readonly ActivityListener Requests = new ActivityListener
+        {
+            ShouldListenTo = source => source.Name == "System.Net.Http",
+            Sample = (ref ActivityCreationOptions<ActivityContext> options) => ActivitySamplingResult.PropagationData,
+            ActivityStarted = activity => Interlocked.Increment(ref _requests),
+            ActivityStopped = activity => Interlocked.Decrement(ref _requests),
+        };
+        static readonly AsyncLocal<BackgroundWork> Owner = new AsyncLocal<BackgroundWork>(OnOwnerChanged);
+        readonly UiDispatcher _dispatcher;
+        int _running;
+
+        static BackgroundWork() => ActivitySource.AddActivityListener(Requests);
+
+        /// <summary>Starts counting the work that the calling thread (the UI thread) starts from now on.</summary>
+        public BackgroundWork(UiDispatcher dispatcher)
+        {
+            _dispatcher = dispatcher;
+            Owner.Value = this;
+        }
+
+        public long LastActivityTicks { get; private set; } = Environment.TickCount64;
+
+        /// <summary>Looks at the work in flight; LastActivityTicks becomes now while a request or background work runs.</summary>
+        public void Poll()
+        {
+            if (Volatile.Read(ref _requests) > 0 || Volatile.Read(ref _running) > 0)
+                LastActivityTicks = Environment.TickCount64;
+        }
+
+        static void OnOwnerChanged(AsyncLocalValueChangedArgs<BackgroundWork> args)
+        {
+            if (!args.ThreadContextChanged)
+                return;
+            args.PreviousValue?.Count(-1);
+            args.CurrentValue?.Count(1);
+        }
+
+        void Count(int change)
+        {
+            if (!_dispatcher.IsUiThread)
+                Interlocked.Add(ref _running, change);
+        }
+    }
+
     /// <summary>Finishes every running animation at once when the UI queue runs (bounded, so repeating animations end).</summary>
     sealed class InstantTicker : Ticker
     {
@@ -109,6 +160,7 @@ namespace AppTrainer.Host
         readonly List<Assembly> _assemblies = new List<Assembly>();
 
         public UiDispatcher Dispatcher { get; } = new UiDispatcher();
+        public BackgroundWork Background { get; private set; }
         public bool QuitRequested { get; private set; }
         public OSAppTheme Theme { get; set; } = OSAppTheme.Light;
 
@@ -118,6 +170,7 @@ namespace AppTrainer.Host
             var platform = new Platform();
             platform._assemblies.AddRange(appAssemblies.Append(typeof(Platform).Assembly).Where(a => a != null).Distinct());
             SynchronizationContext.SetSynchronizationContext(platform.Dispatcher);
+            platform.Background = new BackgroundWork(platform.Dispatcher);
             Device.PlatformServices = platform;
             Device.SetIdiom(TargetIdiom.Phone);
             Ticker.SetDefault(platform._ticker);

@@ -1,5 +1,5 @@
 // Phone stand-in: start-up as on the phone (platform, registrations, App, OnStart) and the command loop on standard
-// input: show, tap N, type N TEXT, back, answer TEXT, scan TEXT, photo FILE, push TYPE PAYLOAD, quit.
+// input: show, tap N, type N TEXT, swipe N left|right, back, answer TEXT, scan TEXT, photo FILE, push TYPE PAYLOAD, quit.
 using System;
 using System.IO;
 using System.Reactive.Linq;
@@ -102,6 +102,13 @@ namespace AppTrainer.Host
                             string[] typed = rest.Split(' ', 2);
                             screen.Type(int.Parse(typed[0]), typed.Length > 1 ? typed[1] : "");
                             break;
+                        case "swipe":
+                            string[] swipe = rest.Split(' ', 2);
+                            string direction = swipe.Length > 1 ? swipe[1].Trim() : "";
+                            if (direction != "left" && direction != "right")
+                                throw new ArgumentException("swipe N left|right");
+                            screen.Swipe(int.Parse(swipe[0]), direction == "left");
+                            break;
                         case "back":
                             screen.Back();
                             break;
@@ -121,7 +128,7 @@ namespace AppTrainer.Host
                         case "quit":
                             return;
                         default:
-                            Console.WriteLine("commands: show, tap N, type N TEXT, back, answer TEXT, scan TEXT, photo FILE, push TYPE PAYLOAD, quit");
+                            Console.WriteLine("commands: show, tap N, type N TEXT, swipe N left|right, back, answer TEXT, scan TEXT, photo FILE, push TYPE PAYLOAD, quit");
                             continue;
                     }
                 }

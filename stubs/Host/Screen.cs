@@ -4,18 +4,28 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
+using System.Net;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
+
+using CarouselView.FormsPlugin.Abstractions;
+
+using SkiaSharp;
+
+using Syncfusion.ListView.XForms;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
+using Xamarin.Forms.Maps;
 
 namespace AppTrainer.Host
 {
-    /// <summary>One numbered line of the screen: Kind is title, toolbar, label, entry, editor, button, tap, switch,
-    /// check, picker, date, time, row, alert, sheet, answer or overlay; Element is the Xamarin.Forms object behind it.</summary>
+    /// <summary>One numbered line of the screen: Kind is title, toolbar, label, web, image, map, entry, editor, button,
+    /// tap, switch, check, picker, date, time, row, alert, sheet, answer or overlay; Element is the Xamarin.Forms object behind it.</summary>
     public sealed class ScreenItem
     {
         public int Number { get; internal set; }
@@ -24,9 +34,12 @@ namespace AppTrainer.Host
         public object Element { get; internal set; }
         internal Action OnTap;
 
+        /// <summary>The images inside a tappable view or a list row, apart from its text.</summary>
+        public List<string> Images { get; } = new List<string>();
+
         public bool Tappable => OnTap != null;
 
-        public override string ToString() => $"{Number,3} {Kind}: {Text}";
+        public override string ToString() => $"{Number,3} {Kind}: {Text}" + (Images.Count == 0 ? "" : (Text.Length == 0 ? "[" : " [") + string.Join(", ", Images) + "]");
     }
 
     public sealed class Screen
@@ -61,10 +74,10 @@ namespace AppTrainer.Host
 
         public override string ToString() => string.Join("\n", _items);
 
-        /// <summary>The first item whose "kind: text" contains text (case-insensitive), preferring exact text matches, then tappable items.</summary>
+        /// <summary>The first item whose "kind: text [images]" contains text (case-insensitive), preferring exact text matches, then tappable items.</summary>
         public ScreenItem Find(string text)
         {
-            return _items.Where(i => (i.Kind + ": " + i.Text).Contains(text, StringComparison.OrdinalIgnoreCase))
+            return _items.Where(i => i.ToString().Substring(4).Contains(text, StringComparison.OrdinalIgnoreCase))
                 .OrderByDescending(i => string.Equals(i.Text, text, StringComparison.OrdinalIgnoreCase))
                 .ThenByDescending(i => i.Tappable)
                 .FirstOrDefault();
@@ -81,6 +94,31 @@ namespace AppTrainer.Host
         public void Type(int number, string text) => Type(this[number], text);
 
         public void Type(string find, string text) => Type(Get(find), text);
+
+        /// <summary>A finger swipes the item to the left or right: turns the carousel it is on (left: the next page) or
+        /// swipes its list row (left shows the row's right swipe template, right its left one).</summary>
+        public void Swipe(int number, bool left)
+        {
+            var item = this[number];
+            for (var e = item.Element as Element; e != null; e = e.Parent)
+            {
+                if (e is CarouselViewControl carousel)
+                {
+                    int last = (carousel.ItemsSource?.Cast<object>().Count() ?? 0) - 1;
+                    carousel.Position = Math.Max(0, Math.Min(last, carousel.Position + (left ? 1 : -1)));
+                    break;
+                }
+                if (e is SfListView list)
+                {
+                    if (!list.Swipe(((BindableObject)item.Element).BindingContext, left))
+                        throw new InvalidOperationException($"item {item} cannot be swiped");
+                    break;
+                }
+                if (e.Parent == null)
+                    throw new InvalidOperationException($"item {item} is on nothing that can be swiped");
+            }
+            WaitIdle();
+        }
 
         void Tap(ScreenItem item)
         {
@@ -108,7 +146,11 @@ namespace AppTrainer.Host
                     picker.SelectedIndex = index >= 0 ? index : throw new ArgumentException($"'{text}' is not one of: {string.Join(", ", names)}");
                     break;
                 case DatePicker datePicker:
-                    datePicker.Date = DateTime.Parse(text, CultureInfo.CurrentCulture).Date;
+                    // As the picker shows it (its Format's order of day, month and year), or ISO.
+                    var culture = (CultureInfo)CultureInfo.CurrentCulture.Clone();
+                    if (datePicker.Format?.Trim().Length > 1)
+                        culture.DateTimeFormat.ShortDatePattern = datePicker.Format;
+                    datePicker.Date = DateTime.Parse(text, culture).Date;
                     break;
                 case TimePicker timePicker:
                     timePicker.Time = TimeSpan.Parse(text, CultureInfo.InvariantCulture);
@@ -176,17 +218,19 @@ namespace AppTrainer.Host
             return new[] { sheet.Destruction }.Concat(sheet.Buttons ?? Enumerable.Empty<string>()).Append(sheet.Cancel).Where(b => b != null);
         }
 
-        /// <summary>Runs the UI queue until it is idle: nothing queued, nothing posted for ~200 ms, and no async handler
-        /// still running (unless an alert waits for an answer or nothing happened for a second); at most maxMilliseconds.</summary>
+        /// <summary>Runs the UI queue until it is idle: nothing queued, for ~200 ms since the call nothing posted, no web
+        /// request in flight and no background work run, and no async handler still running (unless an alert waits for
+        /// an answer or nothing happened for a second); at most maxMilliseconds.</summary>
         public void WaitIdle(int maxMilliseconds = 15000)
         {
             var dispatcher = Platform.Dispatcher;
-            long end = Environment.TickCount64 + maxMilliseconds;
+            long start = Environment.TickCount64, end = start + maxMilliseconds;
             while (true)
             {
                 Platform.RunUntilIdle();
                 ShowPages();
-                long quiet = Environment.TickCount64 - dispatcher.LastPostTicks;
+                Platform.Background.Poll();
+                long quiet = Environment.TickCount64 - Math.Max(start, Math.Max(dispatcher.LastPostTicks, Platform.Background.LastActivityTicks));
                 bool settled = dispatcher.PendingOperations <= 0 || Dialog != null || quiet >= 1000;
                 if (!dispatcher.HasPending && quiet >= 200 && settled || Environment.TickCount64 > end)
                     break;
@@ -205,6 +249,11 @@ namespace AppTrainer.Host
                 var app = Application.Current;
                 if (app?.MainPage != null)
                     app.MainPage.IsPlatformEnabled = true;
+                foreach (var navigation in visible.OfType<NavigationPage>())
+                {
+                    navigation.PopRequested -= OnPopRequested;
+                    navigation.PopRequested += OnPopRequested;
+                }
                 var gone = _shown.Where(p => !visible.Contains(p)).ToList();
                 var added = visible.Where(p => !_shown.Contains(p)).ToList();
                 if (gone.Count == 0 && added.Count == 0)
@@ -225,6 +274,21 @@ namespace AppTrainer.Host
                 foreach (var page in added)
                     page.SendAppearing();
                 Platform.RunUntilIdle();
+            }
+        }
+
+        /// <summary>As the phone does on a pop: the popped page disappears and the page beneath appears while the popped
+        /// page is still on the navigation stack.</summary>
+        void OnPopRequested(object sender, NavigationRequestedEventArgs args)
+        {
+            var stack = ((NavigationPage)sender).Navigation.NavigationStack;
+            if (_shown.Remove(args.Page))
+                args.Page.SendDisappearing();
+            var beneath = stack.Count > 1 ? stack[stack.Count - 2] : null;
+            if (beneath != null && _shown.Add(beneath))
+            {
+                beneath.IsPlatformEnabled = true;
+                beneath.SendAppearing();
             }
         }
 
@@ -276,7 +340,7 @@ namespace AppTrainer.Host
                 string title = pages.Select(p => p.Title).LastOrDefault(t => !string.IsNullOrEmpty(t));
                 items.Add(new ScreenItem { Kind = "title", Text = title ?? "", Element = top });
                 foreach (var tool in pages.SelectMany(p => p.ToolbarItems).Distinct())
-                    items.Add(new ScreenItem { Kind = "toolbar", Text = tool.Text ?? tool.IconImageSource?.ToString(), Element = tool, OnTap = () => ((IMenuItemController)tool).Activate() });
+                    items.Add(new ScreenItem { Kind = "toolbar", Text = string.IsNullOrEmpty(tool.Text) ? tool.IconImageSource?.ToString() : tool.Text, Element = tool, OnTap = () => ((IMenuItemController)tool).Activate() });
                 foreach (var page in pages.Where(p => !(p is IPageContainer<Page>) && !(p is FlyoutPage)))
                     Walk(page, items, null);
             }
@@ -290,9 +354,14 @@ namespace AppTrainer.Host
         {
             if (e is VisualElement ve && !ve.IsVisible)
                 return;
+            if (e is WebView web)
+            {
+                items.AddRange(WebLines(web).Select(line => new ScreenItem { Kind = "web", Text = line, Element = e }));
+                return;
+            }
             ScreenItem item = Describe(e);
             Action tap = e is View view ? Tapper(view) : null;
-            if (tap != null && (item == null || item.Kind == "label"))
+            if (tap != null && (item == null || item.Kind == "label" || item.Kind == "image"))
             {
                 item = new ScreenItem { Kind = "tap", Text = item?.Text ?? "", Element = e, OnTap = tap };
             }
@@ -303,6 +372,11 @@ namespace AppTrainer.Host
             else if (item?.Kind == "label" && owner != null)
             {
                 owner.Text = string.IsNullOrEmpty(owner.Text) ? item.Text : owner.Text + " | " + item.Text;
+                return;
+            }
+            else if (item?.Kind == "image" && owner != null)
+            {
+                owner.Images.Add(item.Text);
                 return;
             }
             if (item != null)
@@ -344,6 +418,11 @@ namespace AppTrainer.Host
                     return new ScreenItem { Kind = "date", Text = date.Format == " " ? "" : date.Date.ToString(string.IsNullOrEmpty(date.Format) ? "d" : date.Format, CultureInfo.CurrentCulture), Element = e };
                 case TimePicker time:
                     return new ScreenItem { Kind = "time", Text = time.Time.ToString(@"hh\:mm", CultureInfo.InvariantCulture), Element = e };
+                case Image image:
+                    return image.Source == null ? null : new ScreenItem { Kind = "image", Text = Shown(image.Source), Element = e };
+                case Map map:
+                    string pins = string.Join("; ", map.Pins.Select(p => string.Format(CultureInfo.InvariantCulture, "{0} ({1:0.0000}, {2:0.0000})", p.Label, p.Position.Latitude, p.Position.Longitude)));
+                    return new ScreenItem { Kind = "map", Text = pins.Length == 0 ? "(no pins)" : pins, Element = e };
             }
             return DescribeStandIn(e);
         }
@@ -371,6 +450,34 @@ namespace AppTrainer.Host
                 }
             }
             return null;
+        }
+
+        /// <summary>An image by its file name, or as a picture of its pixel size when it comes from bytes. The app's
+        /// stream is left as it was: some sources hand out the same stream every time.</summary>
+        static string Shown(ImageSource source)
+        {
+            if (!(source is StreamImageSource stream))
+                return source.ToString();
+            var bytes = stream.Stream(CancellationToken.None).GetAwaiter().GetResult();
+            if (bytes == null || !bytes.CanRead || !bytes.CanSeek)
+                return "picture";
+            long position = bytes.Position;
+            var copy = new MemoryStream();
+            bytes.Position = 0;
+            bytes.CopyTo(copy);
+            bytes.Position = position;
+            var info = SKBitmap.DecodeBounds(copy.ToArray());
+            return info.Width > 0 ? $"picture {info.Width}x{info.Height}" : "picture";
+        }
+
+        /// <summary>A web view's text without tags, a line per block.</summary>
+        static IEnumerable<string> WebLines(WebView web)
+        {
+            string html = (web.Source as HtmlWebViewSource)?.Html ?? (web.Source as UrlWebViewSource)?.Url ?? "";
+            html = Regex.Replace(html, @"<(head|style|script)\b.*?</\1>", "", RegexOptions.Singleline | RegexOptions.IgnoreCase);
+            html = Regex.Replace(html, @"<br\s*/?>|</(p|div|h[1-6]|li|tr)>", "\n", RegexOptions.IgnoreCase);
+            string text = WebUtility.HtmlDecode(Regex.Replace(html, "<[^>]*>", ""));
+            return text.Split('\n').Select(line => Regex.Replace(line, @"\s+", " ").Trim()).Where(line => line.Length > 0);
         }
 
         static string Shown(string text, string placeholder, bool password)

@@ -53,7 +53,15 @@ namespace AppTrainer.Host
             DependencyService.RegisterSingleton<IDocumentViewer>(new DocumentViewer());
             DependencyService.RegisterSingleton<IMessage>(new Message());
             DependencyService.RegisterSingleton<INotifications>(new Notifications());
+            Xamarin.Essentials.Launcher.UriOpened -= OnUriOpened;
+            Xamarin.Essentials.Launcher.UriOpened += OnUriOpened;
+            Xamarin.Essentials.Share.Requested -= OnShareRequested;
+            Xamarin.Essentials.Share.Requested += OnShareRequested;
         }
+
+        static void OnUriOpened(object sender, Uri uri) => Record("open " + uri);
+
+        static void OnShareRequested(object sender, Xamarin.Essentials.ShareFileRequest request) => Record($"share {request.File?.FullPath} ({request.Title})");
     }
 
     public sealed class FileStorage : IFileStorage

@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Essentials Launcher and Share: the phone host has no other apps, so opened
-// URIs and share requests are recorded (and UriOpened raised) for the host to print.
+// URIs and share requests are recorded (and UriOpened / Requested raised) for the host to print.
 namespace Xamarin.Essentials
 {
     using System;
@@ -57,6 +57,8 @@ namespace Xamarin.Essentials
     {
         private static readonly List<ShareFileRequest> requests = new List<ShareFileRequest>();
 
+        public static event EventHandler<ShareFileRequest> Requested;
+
         /// <summary>Every file share the app asked for, oldest first.</summary>
         public static IReadOnlyList<ShareFileRequest> Requests
         {
@@ -76,6 +78,7 @@ namespace Xamarin.Essentials
                 requests.Add(request);
             }
 
+            Requested?.Invoke(null, request);
             return Task.CompletedTask;
         }
     }

@@ -1,12 +1,15 @@
 // Stand-in for Xamarin.Forms.Maps (not served here): the map view keeps its pins and region
-// without drawing tiles; the geocoder answers from Geocoder.KnownAddresses, which the phone host fills.
+// without drawing tiles; the geocoder answers from Geocoder.KnownAddresses, read from the data file
+// geocoder-addresses.json beside the program (address -> [latitude, longitude]).
 namespace Xamarin.Forms.Maps
 {
     using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
+    using System.IO;
     using System.Linq;
     using System.Threading.Tasks;
+    using Newtonsoft.Json;
 
     public enum MapType
     {
@@ -104,8 +107,8 @@ namespace Xamarin.Forms.Maps
 
     public class Geocoder
     {
-        /// <summary>Address → positions the geocoder knows (set by the phone host or a test).</summary>
-        public static IDictionary<string, IEnumerable<Position>> KnownAddresses { get; set; } = new Dictionary<string, IEnumerable<Position>>();
+        /// <summary>Address → positions the geocoder knows.</summary>
+        public static IDictionary<string, IEnumerable<Position>> KnownAddresses { get; set; } = Read(Path.Combine(AppContext.BaseDirectory, "geocoder-addresses.json"));
 
         public Task<IEnumerable<Position>> GetPositionsForAddressAsync(string address)
         {
@@ -117,6 +120,12 @@ namespace Xamarin.Forms.Maps
             }
 
             return Task.FromResult(positions);
+        }
+
+        private static IDictionary<string, IEnumerable<Position>> Read(string file)
+        {
+            var addresses = File.Exists(file) ? JsonConvert.DeserializeObject<Dictionary<string, double[]>>(File.ReadAllText(file)) : new Dictionary<string, double[]>();
+            return addresses.ToDictionary(a => a.Key, a => (IEnumerable<Position>)new[] { new Position(a.Value[0], a.Value[1]) });
         }
     }
 }

@@ -283,7 +283,9 @@ namespace AppTrainer.Tests
             Assert.Contains(AppResources.ImageSavedContent, Alert(phone));
             Assert.NotNull(SkiaSharp.SKBitmap.Decode(phone.Store.Images["c0000000-0000-0000-0000-000000000001"]));
             screen.Answer(AppResources.Ok);
+            Assert.True(screen.Shows("Street | Ringstrasse 1"), screen.ToString()); // back on My profile
 
+            screen.Tap("Change profile picture");
             screen.Tap(screen.Items.Last().Number);
             screen.Answer(AppResources.DeleteImage);
             Assert.Contains(AppResources.ImageDeletedContent, Alert(phone));

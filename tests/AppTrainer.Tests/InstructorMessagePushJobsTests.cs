@@ -20,7 +20,7 @@ namespace AppTrainer.Tests
             return screen;
         }
 
-        static string Typed(DateTime day) => day.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
+        static string Typed(DateTime day) => day.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
 
         static IEnumerable<Element> Descendants(Element e) =>
             new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(Descendants));

@@ -305,9 +305,8 @@ namespace Syncfusion.SfCalendar.XForms
             var events = new CalendarEventCollection();
             foreach (var e in DataSource ?? Enumerable.Empty<CalendarInlineEvent>())
             {
-                // An end at midnight belongs to the day before.
-                var end = e.EndTime > e.StartTime && e.EndTime.TimeOfDay == TimeSpan.Zero ? e.EndTime.AddTicks(-1) : e.EndTime;
-                if (e.StartTime.Date <= day && day <= (end > e.StartTime ? end : e.StartTime).Date)
+                // Every day from the start date to the end date.
+                if (e.StartTime.Date <= day && day <= (e.EndTime > e.StartTime ? e.EndTime : e.StartTime).Date)
                 {
                     events.Add(e);
                 }

@@ -96,6 +96,7 @@ namespace Syncfusion.SfNumericTextBox.XForms
         private void Recoerce()
         {
             Value = Coerce(Value);
+            ShowValue();
         }
 
         private void OnTyped()
