@@ -193,7 +193,9 @@ namespace AppTrainer.Server
             {
                 if (FindEvent(context, id) is not Event e)
                     return NotFound("event");
-                e.EventStatus = body.State;
+                // The request codes (States) are no display states (EventStateEnum): pending (0) confirms
+                // the event (Confirmed 1), negotation (2) makes it Questionable (5), rejected (3) Canceled (3).
+                e.EventStatus = body.State switch { 0 => 1, 2 => 5, _ => body.State };
                 return Results.Json(Ok);
             });
             auth.MapGet("/events/{id:guid}/students", (HttpContext context, Guid id) =>

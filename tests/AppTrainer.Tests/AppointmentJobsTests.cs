@@ -168,6 +168,7 @@ namespace AppTrainer.Tests
             screen.Tap("button: Save");
             screen.Back();                   // the confirmation pop-up stays over the participant list
             Assert.True(screen.Shows("title: Participations"), screen.ToString());
+            Assert.Equal(1, phone.Store.Events.First(e => e.Description == "First aid").EventStatus); // pending confirms it
             felix.Remark = "changed meanwhile"; // an unchanged row is not sent, so this stays
             screen.Tap("Eva Frank");
             screen.Tap(screen.Find("Eva Frank").Number + 1); // unset, then confirmed
