@@ -129,6 +129,20 @@ namespace AppTrainer.Tests
         }
 
         [Fact]
+        public void CalendarLeavesOutLearningGoalUnits()
+        {
+            using var phone = new Phone();
+            var goal = phone.Store.PracticalTrainingUnits.First(p => p.TypeDescr == "Praxislernziel");
+            var screen = phone.SignIn("trainer");
+            screen.Tap("button: File: menu_white");
+            screen.Tap("tap: Calendar");
+            if (goal.Begin.Month != DateTime.Today.Month)
+                Month(screen, -1);
+            screen.Tap(screen.Items.First(i => i.Kind == "tap" && i.Text.Split(' ')[0] == goal.Begin.Day.ToString()).Number);
+            Assert.False(screen.Shows(goal.Description), screen.ToString());
+        }
+
+        [Fact]
         public void DashboardShowsCountsAndNextAppointmentsAndATileOpensItsView()
         {
             using var phone = new Phone();

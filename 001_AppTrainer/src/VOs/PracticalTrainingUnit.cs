@@ -34,10 +34,10 @@ namespace AppTrainer.VOs
         public string TypeDescription { get; set; }
 
         /// <summary>
-        /// Second name of TypeDescription.
+        /// The type's key (e.g. "Praxislernziel"), which the calendar filters by.
         /// </summary>
-        [JsonIgnore]
-        public string TypeDescr => this.TypeDescription;
+        [JsonProperty("typeDescr")]
+        public string TypeDescr { get; set; }
 
         [JsonProperty("field")]
         public string Field { get; set; }
