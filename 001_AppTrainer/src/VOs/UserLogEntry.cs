@@ -30,7 +30,8 @@ namespace AppTrainer.VOs
 
 		public string Date => DateFormater.GetDateTime(Created);
 
-		public string Details => string.Join(Environment.NewLine, MessagesKeyValue.Select(kv => string.IsNullOrEmpty(kv.Value) ? kv.Key : kv.Key + Environment.NewLine + kv.Value));
+		/// <summary>Created entries keep their text under the key "new", which is not shown.</summary>
+		public string Details => string.Join(Environment.NewLine, MessagesKeyValue.Select(kv => kv.Key == "new" ? kv.Value : string.IsNullOrEmpty(kv.Value) ? kv.Key : kv.Key + Environment.NewLine + kv.Value));
 
 		public string BadgeText => Action.ToString();
 
