@@ -58,6 +58,16 @@ namespace AppTrainer.Tests
         }
 
         [Fact]
+        public void OpeningInstructorDatesLogsNoDeletedAppointments()
+        {
+            using var phone = new Phone();
+            var screen = OpenMenu(phone, "Instructor dates");
+            screen.Tap("button: File: menu_white");
+            screen.Tap("tap: Updates");
+            Assert.False(screen.Shows("Deleted"), screen.ToString());
+        }
+
+        [Fact]
         public void J23J24_TapUpdatesADateAndSwipeDeletesOneAfterConfirming()
         {
             using var phone = new Phone();

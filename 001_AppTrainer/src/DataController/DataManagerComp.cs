@@ -235,7 +235,7 @@ namespace AppTrainer.DataController
         /// found; returns null when a run is already active, when remoteData is null, or on any
         /// exception.
         /// </summary>
-        public async Task<InstantNotification> CheckPersistAppointmentLog(IEnumerable<AppointmentBase> remoteData, string from, string to, bool isPushRequest = false)
+        public async Task<InstantNotification> CheckPersistAppointmentLog(IEnumerable<AppointmentBase> remoteData, string from, string to, bool isPushRequest = false, AppointmentType? onlyType = null)
         {
             InstantNotification instantNotification = null;
 
@@ -973,7 +973,7 @@ namespace AppTrainer.DataController
                                 }
                             }
                             //only push notification that remote appointments are deleted if appointment is in the current timerange (append instead of overwrite)
-                            if (local.Appointment.From >= dateFrom && local.Appointment.To <= dateTo)
+                            if (local.Appointment.From >= dateFrom && local.Appointment.To <= dateTo && (onlyType == null || local.Appointment.Type == onlyType))
                             {
                                 //one notification for each appointment against abusing through many deleted appointments
                                 UserLogEntry userLogEntryDeleted = new UserLogEntry

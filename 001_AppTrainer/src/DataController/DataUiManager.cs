@@ -637,7 +637,7 @@ namespace AppTrainer.DataController
                               {
                                   try
                                   {
-                                      await DataManagerComp.Instance.CheckPersistAppointmentLog(data, from, to, isPushRequest);
+                                      await DataManagerComp.Instance.CheckPersistAppointmentLog(data, from, to, isPushRequest, AppointmentType.InstructorDate);
                                   }
                                   catch (OperationCanceledException e)
                                   {
