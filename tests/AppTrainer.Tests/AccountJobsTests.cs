@@ -281,7 +281,8 @@ namespace AppTrainer.Tests
             screen.Answer(AppResources.TakeImage);
             screen.Tap("button: Save");
             Assert.Contains(AppResources.ImageSavedContent, Alert(phone));
-            Assert.NotNull(SkiaSharp.SKBitmap.Decode(phone.Store.Images["c0000000-0000-0000-0000-000000000001"]));
+            var saved = SkiaSharp.SKBitmap.Decode(phone.Store.Images["c0000000-0000-0000-0000-000000000001"]);
+            Assert.Equal((1000, 750), (saved.Width, saved.Height)); // 40 x 30 scaled, no centring offsets
             screen.Answer(AppResources.Ok);
 
             screen.Tap(screen.Items.Last().Number);

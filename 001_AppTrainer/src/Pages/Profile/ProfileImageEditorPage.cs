@@ -72,12 +72,9 @@ namespace AppTrainer.Pages.Profile {
 					// For example, a 2000 x 1500 image gives a scale of 0.5, which makes it 1000 x
 					// 750.
 					float scale = Math.Min(1000f / skBitmap.Width, 1000f / skBitmap.Height);
-					float xOffset = (1000f - scale * skBitmap.Width) / 2;
-					float yOffset = (1000f - scale * skBitmap.Height) / 2;
 
-					// Each side is the offset plus the scaled length. For 2000 x 1500 that is 0 +
-					// 1000 by 125 + 750, so the target size is 1000 x 875.
-					SKPointI destinationSize = new SKPointI(Convert.ToInt32(xOffset + (scale * skBitmap.Width)), Convert.ToInt32(yOffset + (scale * skBitmap.Height)));
+					// Each side is the scaled length, so the target size keeps the image's ratio.
+					SKPointI destinationSize = new SKPointI(Convert.ToInt32(scale * skBitmap.Width), Convert.ToInt32(scale * skBitmap.Height));
 
 					SKImageInfo info = new SKImageInfo(destinationSize.X, destinationSize.Y);
 
