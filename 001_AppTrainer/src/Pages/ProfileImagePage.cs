@@ -43,6 +43,8 @@ namespace AppTrainer.Pages {
 			image = source;
 
 			this.Setup();
+
+			MessagingCenter.Subscribe<DataUiManager, DataReceivedEventArgs>(this, "ProfileImageChanged", OnProfileImageChanged);
 		}
 
 		void Setup() {
