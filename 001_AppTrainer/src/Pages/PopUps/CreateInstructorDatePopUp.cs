@@ -76,6 +76,9 @@ namespace AppTrainer.Pages.PopUps
         public CreateInstructorDatePopUp(InstructorDateView parent)
         {
             this.parent = parent;
+            // Day before month, as in UpdateInstructorDatePopUp: dots for German cultures, slashes for all others.
+            formatLong = System.Threading.Thread.CurrentThread.CurrentCulture.Name.StartsWith("de-") ? "dd.MM.yy" : "dd/MM/yy";
+            formatShort = System.Threading.Thread.CurrentThread.CurrentCulture.Name.StartsWith("de-") ? "dd.MM." : "dd/MM";
             // This builds 31 ordinal labels for the monthly choice. 11, 12 and 13 take the generic
             // suffix even though they end in 1, 2 or 3; 21 takes the _1 suffix, 22 the _2 suffix
             // and 23 the _3 suffix.
