@@ -73,14 +73,17 @@ namespace AppTrainer.Tests
             Assert.Contains("Please bring the training dummy.", html?.Html ?? "");
             screen.Back();
             screen.Tap("Contents | ");
-            Assert.True(screen.Shows("Group B") && !screen.Shows("label: Room 1.04"), screen.ToString());
+            Assert.True(screen.Shows("Group B") && !screen.Shows("tap: Room 1.04"), screen.ToString());
             screen.Back();
             screen.Tap("tap: Mag. Anna Berger");
-            Assert.True(screen.Shows("Dr. Iris Novak") && !screen.Shows("label: Room 1.04"), screen.ToString());
+            Assert.True(screen.Shows("Dr. Iris Novak") && !screen.Shows("tap: Room 1.04"), screen.ToString());
+            screen.Back();
+            screen.Tap("tap: Room 1.04"); // the room line opens the event's resources
+            Assert.True(screen.Shows("tap: Resources") && screen.Shows("tap: Training dummy"), screen.ToString());
             screen.Back();
             phone.Store.Events.First(e => e.Description == "First aid").Room = "Room 9.99";
             Pull(screen);
-            Assert.True(screen.Shows("label: Room 9.99"), screen.ToString());
+            Assert.True(screen.Shows("tap: Room 9.99"), screen.ToString());
         }
 
         [Fact]
@@ -105,7 +108,7 @@ namespace AppTrainer.Tests
             var brightness = Xamarin.Forms.DependencyService.Get<AppTrainer.Interfaces.IBrightnessService>();
             screen.Tap(screen.Items.Last(i => i.Kind == "tap" && i.Text == "").Number); // the code
             Assert.True(brightness.GetBrightness() == 1f && Xamarin.Essentials.DeviceDisplay.KeepScreenOn, screen.ToString());
-            Assert.False(screen.Shows("label: Room 3.10"));
+            Assert.False(screen.Shows("tap: Room 3.10"));
             screen.Back();
             Assert.True(brightness.GetBrightness() < 1f && !Xamarin.Essentials.DeviceDisplay.KeepScreenOn);
             screen.Tap(screen.Items.Single(i => i.Kind == "button" && i.Text == "").Number); // share
@@ -160,7 +163,7 @@ namespace AppTrainer.Tests
             using var phone = new Phone();
             var screen = phone.SignIn("trainer");
             var talk = OpenFromCalendar(phone, screen);
-            Assert.True(screen.Shows("label: Room 3.10"), screen.ToString());
+            Assert.True(screen.Shows("tap: Room 3.10"), screen.ToString());
             Assert.True(screen.Shows("label: Scheduled"));
             screen.Tap("button: Canceled");
             screen.Tap("button: Save");

@@ -1,7 +1,9 @@
 using System;
+using AppTrainer.Elements.Buttons;
 using AppTrainer.Localization;
 using AppTrainer.VOs;
 using Syncfusion.XForms.Buttons;
+using Syncfusion.XForms.PopupLayout;
 using Xamarin.Forms;
 
 namespace AppTrainer.Pages.Appointment
@@ -79,6 +81,56 @@ namespace AppTrainer.Pages.Appointment
             room.SetAppThemeColor(Label.TextColorProperty,
                 Color.FromHex(App.AppConfiguration.AppStyle.LightMode.StandardColors.Text.Primary),
                 Color.FromHex(App.AppConfiguration.AppStyle.DarkMode.StandardColors.Text.Primary));
+
+            // The room is one of the event's resources: a tap on it opens their list, a popup built
+            // as the lecturer popup is; OnSizeAllocated sizes it.
+            popupLayoutResources = new SfPopupLayout { PopupView = { HeightRequest = 400 } };
+            if (Device.Idiom == TargetIdiom.Tablet)
+            {
+                popupLayoutResources.PopupView.WidthRequest = 400;
+            }
+            int sizeCategory = DependencyService.Get<Interfaces.IDeviceSettings>().SizeCategory();
+            popupLayoutResources.PopupView.HeaderHeight = 45 + (Math.Max(sizeCategory - 3, 0) * 10);
+            popupLayoutResources.PopupView.ShowFooter = false;
+            popupLayoutResources.PopupView.ShowHeader = true;
+            popupLayoutResources.PopupView.ShowCloseButton = false;
+            popupLayoutResources.PopupView.PopupStyle.SetAppThemeColor(PopupStyle.OverlayColorProperty,
+                Color.FromHex(App.AppConfiguration.AppStyle.LightMode.StandardColors.Background.Overlay),
+                Color.FromHex(App.AppConfiguration.AppStyle.DarkMode.StandardColors.Background.Overlay));
+            popupLayoutResources.PopupView.PopupStyle.OverlayOpacity = 0.7;
+            popupLayoutResources.PopupView.AnimationMode = AnimationMode.None;
+            popupLayoutResources.PopupView.HeaderTemplate = new DataTemplate(() =>
+            {
+                Grid header = new Grid { Padding = new Thickness(15, 0, 5, 0) };
+                header.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+                header.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+                header.SetAppThemeColor(BackgroundColorProperty,
+                    Color.FromHex(App.AppConfiguration.AppStyle.LightMode.StandardColors.Background.Primary),
+                    Color.FromHex(App.AppConfiguration.AppStyle.DarkMode.StandardColors.Background.Primary));
+                Label resourcesPopup = new Label
+                {
+                    StyleId = "appointment_event_resources_popup_header",
+                    AutomationId = "appointment_event_resources_popup_header",
+                    Text = AppResources.resources,
+                    FontAttributes = FontAttributes.Bold,
+                    FontSize = Device.GetNamedSize(NamedSize.Large, typeof(Label)),
+                    MaxLines = 1,
+                    LineBreakMode = LineBreakMode.TailTruncation,
+                    Margin = Device.RuntimePlatform == Device.iOS ? new Thickness(0, 13, 0, 0) : new Thickness(0, 15, 10, 0),
+                    HorizontalTextAlignment = TextAlignment.Start,
+                    VerticalOptions = LayoutOptions.Center,
+                };
+                resourcesPopup.SetAppThemeColor(Label.TextColorProperty,
+                    Color.FromHex(App.AppConfiguration.AppStyle.LightMode.StandardColors.Text.Primary),
+                    Color.FromHex(App.AppConfiguration.AppStyle.DarkMode.StandardColors.Text.Primary));
+                header.Children.Add(resourcesPopup, 0, 0);
+                header.Children.Add(new eSCloseButton { Command = new Command(() => popupLayoutResources.Dismiss()), Margin = new Thickness(0, 5, 0, 0) }, 1, 0);
+                return header;
+            });
+            popupLayoutResources.PopupView.ContentTemplate = GetResourcesTemplate();
+            TapGestureRecognizer roomTap = new TapGestureRecognizer();
+            roomTap.Tapped += (sender, args) => popupLayoutResources.Show(false);
+            room.GestureRecognizers.Add(roomTap);
 
             innerGrid.Children.Add(date, 0, 0);
             innerGrid.Children.Add(timespan, 0, 1);
