@@ -218,7 +218,7 @@ namespace AppTrainer.Tests
             using var phone = new Phone();
             var screen = OpenMenu(phone, "Instructor dates");
             screen.Tap("Team meeting");
-            Assert.True(screen.Shows("This instructor date cannot be edited."), screen.ToString());
+            Assert.True(screen.Shows(AppTrainer.Localization.AppResources.instructordate_edit), screen.ToString());
         }
 
         [Fact]
