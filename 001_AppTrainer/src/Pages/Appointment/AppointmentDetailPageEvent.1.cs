@@ -83,7 +83,7 @@ namespace AppTrainer.Pages.Appointment
                 Color.FromHex(App.AppConfiguration.AppStyle.DarkMode.StandardColors.Text.Primary));
 
             // The room is one of the event's resources: a tap on it opens their list, a popup built
-            // as the lecturer popup is; OnSizeAllocated sizes it.
+            // as the lecturer popup is; AppointmentDetailPageEvent_SizeChanged sizes it.
             popupLayoutResources = new SfPopupLayout { PopupView = { HeightRequest = 400 } };
             if (Device.Idiom == TargetIdiom.Tablet)
             {
