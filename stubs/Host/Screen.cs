@@ -146,11 +146,17 @@ namespace AppTrainer.Host
                     picker.SelectedIndex = index >= 0 ? index : throw new ArgumentException($"'{text}' is not one of: {string.Join(", ", names)}");
                     break;
                 case DatePicker datePicker:
-                    // As the picker shows it (its Format's order of day, month and year), or ISO.
+                    // As the picker shows it (its Format's order of day, month and year), or ISO; ISO only while it
+                    // shows no date.
                     var culture = (CultureInfo)CultureInfo.CurrentCulture.Clone();
                     if (datePicker.Format?.Trim().Length > 1)
                         culture.DateTimeFormat.ShortDatePattern = datePicker.Format;
-                    datePicker.Date = DateTime.Parse(text, culture).Date;
+                    bool empty = datePicker.Format == " ";
+                    if (empty ? !DateTime.TryParseExact(text, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime date)
+                        : !DateTime.TryParse(text, culture, DateTimeStyles.None, out date))
+                        throw new FormatException(empty ? "the picker shows no date yet: type it as yyyy-MM-dd"
+                            : $"'{text}' is no date as the picker shows it ({culture.DateTimeFormat.ShortDatePattern}) or as yyyy-MM-dd");
+                    datePicker.Date = date.Date;
                     break;
                 case TimePicker timePicker:
                     timePicker.Time = TimeSpan.Parse(text, CultureInfo.InvariantCulture);

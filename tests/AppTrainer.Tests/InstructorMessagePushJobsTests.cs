@@ -20,7 +20,9 @@ namespace AppTrainer.Tests
             return screen;
         }
 
-        static string Typed(DateTime day) => day.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
+        static string Typed(DateTime day) => day.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture); // as the pickers show dates
+
+        static string Iso(DateTime day) => day.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture); // a picker that shows no date yet
 
         static IEnumerable<Element> Descendants(Element e) =>
             new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(Descendants));
@@ -46,8 +48,8 @@ namespace AppTrainer.Tests
             while (first.DayOfWeek != DayOfWeek.Tuesday)
                 first = first.AddDays(1);
             var end = first.AddDays(7 * 7 + 3);
-            screen.Type(12, Typed(first));
-            screen.Type(14, Typed(end));
+            screen.Type(12, Iso(first));
+            screen.Type(14, Iso(end));
             screen.Tap("button: Save");
 
             Assert.Equal(8, screen.Items.Count(i => i.Text.Contains("| 09:00 - 10:00 | Course prep")));
@@ -156,8 +158,8 @@ namespace AppTrainer.Tests
             screen.Type(6, "09:00");
             screen.Type(8, "10:00");
             var month = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1).AddMonths(2);
-            screen.Type(12, Typed(month));
-            screen.Type(14, Typed(month.AddMonths(3).AddDays(-1)));
+            screen.Type(12, Iso(month));
+            screen.Type(14, Iso(month.AddMonths(3).AddDays(-1)));
             screen.Tap("button: Save");
             screen.Tap("button: New instructor date");
             screen.Type("editor: (Reason)", "Annual");
