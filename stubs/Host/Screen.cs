@@ -39,7 +39,10 @@ namespace AppTrainer.Host
 
         public bool Tappable => OnTap != null;
 
-        public override string ToString() => $"{Number,3} {Kind}: {Text}" + (Images.Count == 0 ? "" : (Text.Length == 0 ? "[" : " [") + string.Join(", ", Images) + "]");
+        /// <summary>"kind: text [images]", the line without its number.</summary>
+        public string Line => $"{Kind}: {Text}" + (Images.Count == 0 ? "" : (Text.Length == 0 ? "[" : " [") + string.Join(", ", Images) + "]");
+
+        public override string ToString() => $"{Number,3} {Line}";
     }
 
     public sealed class Screen
@@ -77,7 +80,7 @@ namespace AppTrainer.Host
         /// <summary>The first item whose "kind: text [images]" contains text (case-insensitive), preferring exact text matches, then tappable items.</summary>
         public ScreenItem Find(string text)
         {
-            return _items.Where(i => i.ToString().Substring(4).Contains(text, StringComparison.OrdinalIgnoreCase))
+            return _items.Where(i => i.Line.Contains(text, StringComparison.OrdinalIgnoreCase))
                 .OrderByDescending(i => string.Equals(i.Text, text, StringComparison.OrdinalIgnoreCase))
                 .ThenByDescending(i => i.Tappable)
                 .FirstOrDefault();
@@ -100,22 +103,17 @@ namespace AppTrainer.Host
         public void Swipe(int number, bool left)
         {
             var item = this[number];
-            for (var e = item.Element as Element; e != null; e = e.Parent)
+            var on = item.Element as Element;
+            while (on != null && !(on is CarouselViewControl) && !(on is SfListView))
+                on = on.Parent;
+            if (on is CarouselViewControl carousel)
             {
-                if (e is CarouselViewControl carousel)
-                {
-                    int last = (carousel.ItemsSource?.Cast<object>().Count() ?? 0) - 1;
-                    carousel.Position = Math.Max(0, Math.Min(last, carousel.Position + (left ? 1 : -1)));
-                    break;
-                }
-                if (e is SfListView list)
-                {
-                    if (!list.Swipe(((BindableObject)item.Element).BindingContext, left))
-                        throw new InvalidOperationException($"item {item} cannot be swiped");
-                    break;
-                }
-                if (e.Parent == null)
-                    throw new InvalidOperationException($"item {item} is on nothing that can be swiped");
+                int last = (carousel.ItemsSource?.Cast<object>().Count() ?? 0) - 1;
+                carousel.Position = Math.Max(0, Math.Min(last, carousel.Position + (left ? 1 : -1)));
+            }
+            else if (!(on is SfListView list && list.Swipe(((BindableObject)item.Element).BindingContext, left)))
+            {
+                throw new InvalidOperationException($"item {item} cannot be swiped");
             }
             WaitIdle();
         }
@@ -255,11 +253,6 @@ namespace AppTrainer.Host
                 var app = Application.Current;
                 if (app?.MainPage != null)
                     app.MainPage.IsPlatformEnabled = true;
-                foreach (var navigation in visible.OfType<NavigationPage>())
-                {
-                    navigation.PopRequested -= OnPopRequested;
-                    navigation.PopRequested += OnPopRequested;
-                }
                 var gone = _shown.Where(p => !visible.Contains(p)).ToList();
                 var added = visible.Where(p => !_shown.Contains(p)).ToList();
                 if (gone.Count == 0 && added.Count == 0)
@@ -273,6 +266,11 @@ namespace AppTrainer.Host
                 {
                     _shown.Add(page);
                     page.IsPlatformEnabled = true;
+                    if (page is NavigationPage navigation)
+                    {
+                        navigation.PopRequested -= OnPopRequested;
+                        navigation.PopRequested += OnPopRequested;
+                    }
                 }
                 var root = visible.FirstOrDefault();
                 if (root != null && (root.Width != Platform.ScreenWidth || root.Height != Platform.ScreenHeight))
