@@ -2,6 +2,7 @@
 // input: show, tap N, type N TEXT, swipe N left|right, back, answer TEXT, scan TEXT, photo FILE, push TYPE PAYLOAD, quit.
 using System;
 using System.IO;
+using System.Linq;
 using System.Reactive.Linq;
 using System.Reflection;
 
@@ -80,6 +81,8 @@ namespace AppTrainer.Host
             // `--notification TYPE`: the app starts from a tap on its notification of that type.
             if (args.Length == 2 && args[0] == "--notification")
                 HostApp.OpenNotification(args[1]);
+            // `--notifications-denied`: the phone's settings do not allow the app's notifications.
+            Notifications.Allowed = !args.Contains("--notifications-denied");
             var screen = HostApp.Start();
             Console.WriteLine(screen);
             string line;

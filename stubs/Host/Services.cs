@@ -207,6 +207,9 @@ namespace AppTrainer.Host
 
     public sealed class Notifications : INotifications
     {
-        public bool registeredForNotifications() => true;
+        /// <summary>Whether the phone's settings allow the app's notifications (a start option of the host).</summary>
+        public static bool Allowed { get; set; } = true;
+
+        public bool registeredForNotifications() => Allowed;
     }
 }

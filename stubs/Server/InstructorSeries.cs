@@ -26,6 +26,9 @@ namespace AppTrainer.Server
 
         public bool IsSingle => StartSingleDate.HasValue;
 
+        /// <summary>A single date over several days with clock times: one occurrence a day, as the app counts it a series.</summary>
+        private bool IsDaily => IsSingle && StartTime.HasValue && EndSingleDate.Value.Date != StartSingleDate.Value.Date;
+
         /// <summary>
         /// Reads the form keys ("key=" and missing keys count as unset). Returns an error text, or
         /// null when the form describes a valid date.
@@ -113,15 +116,15 @@ namespace AppTrainer.Server
         private static DateTime? ParseDate(string value) =>
             value == null ? null : DateTime.Parse(value, CultureInfo.InvariantCulture, DateTimeStyles.None);
 
-        /// <summary>Day span of one occurrence (annual dates may cover several days).</summary>
-        private int SpanDays => IsSingle
+        /// <summary>Day span of one occurrence (single and annual dates may cover several days).</summary>
+        private int SpanDays => IsDaily ? 0 : IsSingle
             ? (EndSingleDate.Value - StartSingleDate.Value).Days
             : StartDayMonth.HasValue ? (EndDayMonth.Value - StartDayMonth.Value).Days : 0;
 
         private bool StartsOn(DateTime day)
         {
             if (IsSingle)
-                return day == StartSingleDate.Value.Date;
+                return IsDaily ? day >= StartSingleDate.Value.Date && day <= EndSingleDate.Value.Date : day == StartSingleDate.Value.Date;
             if (StartSeriesDate.HasValue && day < StartSeriesDate.Value.Date)
                 return false;
             if (EndSeriesDate.HasValue && day > EndSeriesDate.Value.Date)
@@ -133,10 +136,10 @@ namespace AppTrainer.Server
             return day.Month == StartDayMonth.Value.Month && day.Day == StartDayMonth.Value.Day;
         }
 
-        /// <summary>Key of the occurrence that starts on day (the series id for a single date).</summary>
+        /// <summary>Key of the occurrence that starts on day (the series id for a single date's first day).</summary>
         public Guid OccurrenceId(DateTime day)
         {
-            if (IsSingle)
+            if (IsSingle && day.Date == StartSingleDate.Value.Date)
                 return Id;
             var bytes = Id.ToByteArray().Concat(BitConverter.GetBytes(day.Date.Ticks)).ToArray();
             return new Guid(MD5.HashData(bytes));

@@ -28,12 +28,18 @@ namespace AppTrainer.Server
         private static bool Sees(HttpContext context, Dated item) =>
             item.Owners.Contains(Me(context).ContactId, StringComparer.OrdinalIgnoreCase);
 
-        /// <summary>Parses the from/to query strings ("yyyy-MM-ddTHH:mm"); false when missing or invalid.</summary>
+        /// <summary>
+        /// Parses the from/to query strings ("yyyy-MM-ddTHH:mm"); false when missing or invalid. A to
+        /// with no time of day (00:00) covers that whole day, as the calendar asks for its last day.
+        /// </summary>
         private static bool Range(HttpRequest request, out DateTime from, out DateTime to)
         {
             to = default;
-            return DateTime.TryParse(request.Query["from"], CultureInfo.InvariantCulture, DateTimeStyles.AssumeLocal, out from)
+            var valid = DateTime.TryParse(request.Query["from"], CultureInfo.InvariantCulture, DateTimeStyles.AssumeLocal, out from)
                 & DateTime.TryParse(request.Query["to"], CultureInfo.InvariantCulture, DateTimeStyles.AssumeLocal, out to);
+            if (to.TimeOfDay == TimeSpan.Zero)
+                to = to.AddDays(1).AddTicks(-1);
+            return valid;
         }
 
         private static IEnumerable<T> In<T>(IEnumerable<T> items, DateTime from, DateTime to) where T : Dated =>

@@ -84,6 +84,11 @@ namespace AppTrainer.Tests
             phone.Store.Events.First(e => e.Description == "First aid").Room = "Room 9.99";
             Pull(screen);
             Assert.True(screen.Shows("tap: Room 9.99"), screen.ToString());
+            screen.Back();
+            screen.Tap("Hand hygiene (Hygiene)"); // no contents and resources: none of First aid's stay
+            Assert.False(screen.Shows("Basics"), screen.ToString());
+            screen.Tap("tap: Room 2.01");
+            Assert.True(screen.Shows("tap: Resources") && !screen.Shows("Training dummy"), screen.ToString());
         }
 
         [Fact]
@@ -152,7 +157,7 @@ namespace AppTrainer.Tests
             var screen = phone.SignIn("trainer");
             Assert.True(screen.Shows("Messages | 3"), screen.ToString());
             Assert.True(screen.Shows("Recent events | 2"));
-            Assert.True(screen.Shows("Practice visit"));
+            Assert.True(screen.Shows("Practice visit") && !screen.Shows("Pharmacology"), screen.ToString()); // canceled: not in the calendar
             screen.Tap("Recent events | 2");
             Assert.True(screen.Shows("label: Recent events"), screen.ToString());
         }
@@ -327,9 +332,9 @@ namespace AppTrainer.Tests
             screen.Tap("Talking to relatives (Communication)");
             Assert.True(screen.Shows("toolbar: ") && screen.Shows("label: Scheduled") && screen.Shows("button: Canceled"), screen.ToString());
             Assert.True(bare().Single().Number > screen.Find("label: Participants").Number);
-            screen.Back();
             // Canceled: no scan tool, no participants button, no QR section.
-            screen.Tap("Pharmacology");
+            screen.Tap("button: Canceled");
+            screen.Tap("button: Save");
             Assert.True(screen.Shows("label: Canceled") && !screen.Shows("toolbar: ") && bare().Count == 0, screen.ToString());
             screen.Back();
             // Unconfirmed (begun): "Suspended" as third segment, the participants button, no scan tool, no QR section.

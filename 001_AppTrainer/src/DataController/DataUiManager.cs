@@ -812,14 +812,13 @@ namespace AppTrainer.DataController
                     observable.Subscribe(
                         data =>
                         {
+                            // The list is emptied before the merge. After a non-empty batch it
+                            // holds exactly that batch's distinct items in batch order. An empty
+                            // or null batch leaves it empty.
+                            _contentsList.Clear();
                             if (data != null && data.Any())
                             {
                                 var source = new CancellationTokenSource();
-
-                                // The list is emptied before the merge. After a non-empty batch it
-                                // holds exactly that batch's distinct items in batch order. An
-                                // empty or null batch leaves the previous contents in place.
-                                _contentsList.Clear();
 
                                 try
                                 {
@@ -875,14 +874,12 @@ namespace AppTrainer.DataController
                     observable.Subscribe(
                         data =>
                         {
+                            // As with contents, a non-empty batch replaces the list with its
+                            // distinct items, and an empty or null batch empties it.
+                            _resourcesList.Clear();
                             if (data != null && data.Any())
                             {
                                 var source = new CancellationTokenSource();
-
-                                // As with contents, a non-empty batch replaces the list with its
-                                // distinct items, and an empty or null batch keeps the previous
-                                // resources.
-                                _resourcesList.Clear();
 
                                 try
                                 {

@@ -205,15 +205,16 @@ namespace AppTrainer.ViewModels
         }
 
         /// <summary>
-        /// Takes the appointments loaded from today on, without those already over, and resizes the
-        /// calendar row to fit them. Without loaded data (a failed load) the last list stays.
+        /// Takes the appointments loaded from today on, without those already over and those the
+        /// calendar leaves out, and resizes the calendar row to fit them. Without loaded data (a
+        /// failed load) the last list stays.
         /// </summary>
         public void UpdateCalendarPanel()
         {
             var appointments = DataUiManager.Instance.CalendarAppointments(DateTime.Now);
             if (appointments != null)
             {
-                calendarDataCollection = appointments.ToList();
+                calendarDataCollection = appointments.Where(InCalendar).ToList();
             }
             IsLoadingAppointments = false;
 
@@ -222,6 +223,20 @@ namespace AppTrainer.ViewModels
             OnPropertyChanged(nameof(NoAppointmentsGridVisibility));
             OnPropertyChanged(nameof(ItemHeightRequest));
             OnPropertyChanged(nameof(CalendarRowHeight));
+        }
+
+        /// <summary>
+        /// The calendar's rules (CalendarView): events only with lecturer status 1 and a status
+        /// other than 3 or 5, and no training units of type "Praxislernziel".
+        /// </summary>
+        static bool InCalendar(AppointmentBase appointment)
+        {
+            if (appointment.Type == AppointmentType.Event)
+            {
+                var appEvent = (Event)appointment.Data;
+                return appEvent.EventStatus != 3 && appEvent.EventStatus != 5 && appEvent.LecturerStatus == 1;
+            }
+            return appointment.Type != AppointmentType.PracticalTrainingUnit || ((PracticalTrainingUnit)appointment.Data).TypeDescr != "Praxislernziel";
         }
 
         /// <summary>
