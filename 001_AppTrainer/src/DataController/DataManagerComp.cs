@@ -301,7 +301,7 @@ namespace AppTrainer.DataController
 
                                 //in anderem Gerät hochgeladen
                                 if (localEvent.Fetched > remoteEvenFetchedDate)
-                                    break;
+                                    continue;
 
                                 //von App hochgeladen
                                 if (remoteEvenFetchedDate > p.Created)
