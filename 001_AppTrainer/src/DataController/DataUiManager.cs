@@ -155,6 +155,8 @@ namespace AppTrainer.DataController
 
                         return retAppointments;
                     }
+
+                    return null;
                 }
             }
             catch (Exception e)
@@ -162,9 +164,8 @@ namespace AppTrainer.DataController
               Crashes.TrackError(e);
             }
 
-            // Reached after any exception and also when the day has no entry, because a miss
-            // leaves the lock without returning. Either way the whole calendar cache is replaced
-            // by an empty one, so every other cached day must be loaded again, and the caller gets
+            // Reached only after an exception. The whole calendar cache is then replaced by an
+            // empty one, so every other cached day must be loaded again, and the caller gets
             // null.
             _calendarAppointmentsDictionary = new Dictionary<string, IEnumerable<AppointmentBase>>();
             return null;
@@ -648,6 +649,7 @@ namespace AppTrainer.DataController
                                     Crashes.TrackError(e);
                                   }
 
+                                  lock (_instructorDatesDictionary)
                                   try
                                   {
                                       _instructorDatesDictionary[from] = data;
