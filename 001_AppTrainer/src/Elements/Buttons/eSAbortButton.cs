@@ -23,23 +23,26 @@ namespace AppTrainer.Elements.Buttons
         public static readonly BindableProperty TextProperty = BindableProperty.Create(
             propertyName: nameof(Text),
             returnType: typeof(string),
-            declaringType: typeof(Label),
+            declaringType: typeof(eSAbortButton),
             defaultValue: string.Empty,
-            defaultBindingMode: BindingMode.TwoWay);
+            defaultBindingMode: BindingMode.TwoWay,
+            propertyChanged: (bindable, oldValue, newValue) => ((eSAbortButton)bindable).Text = (string)newValue);
 
         public static readonly BindableProperty IsEnabledProperty = BindableProperty.Create(
             propertyName: nameof(IsEnabled),
             returnType: typeof(bool),
-            declaringType: typeof(SfButton),
+            declaringType: typeof(eSAbortButton),
             defaultValue: true,
-            defaultBindingMode: BindingMode.TwoWay);
+            defaultBindingMode: BindingMode.TwoWay,
+            propertyChanged: (bindable, oldValue, newValue) => ((eSAbortButton)bindable).IsEnabled = (bool)newValue);
 
         public static readonly BindableProperty CommandProperty = BindableProperty.Create(
             propertyName: nameof(Command),
             returnType: typeof(ICommand),
-            declaringType: typeof(SfButton),
+            declaringType: typeof(eSAbortButton),
             defaultValue: null,
-            defaultBindingMode: BindingMode.TwoWay);
+            defaultBindingMode: BindingMode.TwoWay,
+            propertyChanged: (bindable, oldValue, newValue) => ((eSAbortButton)bindable).Command = (ICommand)newValue);
 
         public static readonly BindableProperty TransparentBackgroundProperty = BindableProperty.Create(
               propertyName: nameof(TransparentBackground),
