@@ -48,7 +48,8 @@ namespace AppTrainer.Elements.Buttons
             returnType: typeof(ICommand),
             declaringType: typeof(SfButton),
             defaultValue: null,
-            defaultBindingMode: BindingMode.TwoWay);
+            defaultBindingMode: BindingMode.TwoWay,
+            propertyChanged: (bindable, oldValue, newValue) => ((eSAbortIconButton)bindable).Command = (ICommand)newValue);
         
         public static readonly BindableProperty TransparentBackgroundProperty = BindableProperty.Create(
               propertyName: nameof(TransparentBackground),
@@ -69,21 +70,24 @@ namespace AppTrainer.Elements.Buttons
               returnType: typeof(string),
               declaringType: typeof(string),
               defaultValue: string.Empty,
-              defaultBindingMode: BindingMode.TwoWay);    
+              defaultBindingMode: BindingMode.TwoWay,
+              propertyChanged: (bindable, oldValue, newValue) => ((eSAbortIconButton)bindable).ImageSourceLightMode = (string)newValue);    
         
         public static readonly BindableProperty ImageSourceDarkModeProperty = BindableProperty.Create(
               propertyName: nameof(ImageSourceDarkMode),
               returnType: typeof(string),
               declaringType: typeof(string),
               defaultValue: string.Empty,
-              defaultBindingMode: BindingMode.TwoWay); 
+              defaultBindingMode: BindingMode.TwoWay,
+              propertyChanged: (bindable, oldValue, newValue) => ((eSAbortIconButton)bindable).ImageSourceDarkMode = (string)newValue); 
                       
         public static readonly BindableProperty StyleIdSuffixProperty = BindableProperty.Create(
               propertyName: nameof(StyleIdSuffix),
               returnType: typeof(string),
               declaringType: typeof(string),
               defaultValue: string.Empty,
-              defaultBindingMode: BindingMode.TwoWay);
+              defaultBindingMode: BindingMode.TwoWay,
+              propertyChanged: (bindable, oldValue, newValue) => ((eSAbortIconButton)bindable).StyleIdSuffix = (string)newValue);
 
         /// <summary>
         /// Write-only; the button and the icon are switched together.
