@@ -28,6 +28,13 @@ namespace AppTrainer.Elements.Buttons
             returnType: typeof(bool?),
             declaringType: typeof(SfCheckBox),
             defaultValue: false,
+            propertyChanged: (bindable, oldValue, newValue) =>
+            {
+                if (bindable is eSCheckbox box)
+                {
+                    box.checkBox.IsChecked = (bool?)newValue;
+                }
+            },
             defaultBindingMode: BindingMode.TwoWay);   
         
         public static readonly BindableProperty StyleIdSuffixProperty = BindableProperty.Create(
@@ -66,6 +73,7 @@ namespace AppTrainer.Elements.Buttons
             set
             {
                 checkBox.IsChecked = value;
+                SetValue(IsCheckedProperty, value);
 
                 OnPropertyChanged(nameof(IsChecked));
             }
