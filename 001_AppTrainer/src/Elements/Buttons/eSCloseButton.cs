@@ -16,6 +16,7 @@ namespace AppTrainer.Elements.Buttons
             returnType: typeof(ICommand),
             declaringType: typeof(eSDefaultIconButton),
             defaultValue: null,
+            propertyChanged: (bindable, oldValue, newValue) => ((eSCloseButton)bindable).button.Command = (ICommand)newValue,
             defaultBindingMode: BindingMode.TwoWay);      
         
         private eSDefaultIconButton button;
