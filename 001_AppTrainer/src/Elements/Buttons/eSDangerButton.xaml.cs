@@ -34,7 +34,8 @@ namespace AppTrainer.Elements.Buttons
                 label.IsEnabled = value;
             }
         }
-        public static readonly BindableProperty CommandProperty = BindableProperty.Create("Command", typeof(ICommand), typeof(SfButton), null, BindingMode.TwoWay);
+        public static readonly BindableProperty CommandProperty = BindableProperty.Create("Command", typeof(ICommand), typeof(SfButton), null, BindingMode.TwoWay,
+            propertyChanged: (bindable, oldValue, newValue) => ((eSDangerButton)bindable).button.Command = (ICommand)newValue);
         public ICommand Command { set => button.Command = value; }
 
         public eSDangerButton()
