@@ -14,7 +14,8 @@ namespace AppTrainer.Elements.Buttons
             "Text",
             typeof(string),
             typeof(Label),
-            string.Empty);
+            string.Empty,
+            propertyChanged: (bindable, oldValue, newValue) => ((eSDefaultListButton)bindable).label.Text = (string)newValue);
 
         public static readonly BindableProperty IsEnabledProperty = BindableProperty.Create(
             "IsEnabled",
@@ -25,7 +26,8 @@ namespace AppTrainer.Elements.Buttons
         public static readonly BindableProperty CommandProperty = BindableProperty.Create(
             "Command",
             typeof(ICommand),
-            typeof(SfButton));
+            typeof(SfButton),
+            propertyChanged: (bindable, oldValue, newValue) => ((eSDefaultListButton)bindable).button.Command = (ICommand)newValue);
 
         public static readonly BindableProperty StyleIdSuffixProperty = BindableProperty.Create(nameof(StyleIdSuffix), typeof(string), typeof(string), string.Empty);
 
