@@ -65,7 +65,7 @@ namespace AppTrainer.Elements.Inputs
         /// <summary>
         /// Default is today's date taken when the class loads, not when each picker is created.
         /// </summary>
-        public static readonly BindableProperty DateProperty = BindableProperty.Create("Date", typeof(DateTime), typeof(DatePicker), DateTime.Today, BindingMode.TwoWay);
+        public static readonly BindableProperty DateProperty = BindableProperty.Create("Date", typeof(DateTime), typeof(DatePicker), DateTime.Today, BindingMode.TwoWay, propertyChanged: (bindable, oldValue, newValue) => ((eSDatePicker)bindable).datePicker.Date = (DateTime)newValue);
         public static readonly BindableProperty LabelTextProperty = BindableProperty.Create("LabelText", typeof(string), typeof(Label), string.Empty, BindingMode.TwoWay);
 
         public DateTime Date
@@ -73,7 +73,7 @@ namespace AppTrainer.Elements.Inputs
             set
             {
                 datePicker.Date = value;
-                OnPropertyChanged("Date");
+                SetValue(DateProperty, value);
             }
             get
             {
