@@ -40,7 +40,9 @@ namespace AppTrainer.Elements.Inputs
                 nameof(InputText),
                 typeof(string),
                 typeof(Entry),
-                string.Empty);
+                string.Empty,
+                BindingMode.TwoWay,
+                propertyChanged: (bindable, oldValue, newValue) => ((eSInputField)bindable).inputView.Text = (string)newValue);
 
         /// <summary>
         /// Reads and writes the Entry directly, so the value always matches what the user typed.
@@ -257,6 +259,8 @@ namespace AppTrainer.Elements.Inputs
                 ReturnType = ReturnType.Done,
                 FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
             };
+
+            this.inputView.TextChanged += (sender, e) => this.SetValue(InputTextProperty, e.NewTextValue);
 
             inputView.SetAppThemeColor(Entry.TextColorProperty, Color.FromHex(App.AppConfiguration.AppStyle.LightMode.Controls.Entry.Color), Color.FromHex(App.AppConfiguration.AppStyle.DarkMode.Controls.Entry.Color));
             inputView.SetAppThemeColor(Entry.PlaceholderColorProperty, Color.FromHex(App.AppConfiguration.AppStyle.LightMode.Controls.Entry.PlaceholderColor), Color.FromHex(App.AppConfiguration.AppStyle.DarkMode.Controls.Entry.PlaceholderColor));
