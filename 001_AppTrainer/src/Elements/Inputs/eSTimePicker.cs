@@ -26,7 +26,8 @@ namespace AppTrainer.Elements.Inputs
                 nameof(Caption),
                 typeof(string),
                 typeof(Label),
-                string.Empty);
+                string.Empty,
+                propertyChanged: (bindable, oldValue, newValue) => ((eSTimePicker)bindable).label.Text = (string)newValue);
 
         /// <summary>
         /// The default is evaluated once, when the type is first used, not for each instance.
@@ -36,7 +37,8 @@ namespace AppTrainer.Elements.Inputs
                 nameof(Time),
                 typeof(TimeSpan),
                 typeof(TimeSpan),
-                DateTime.Now.TimeOfDay);
+                DateTime.Now.TimeOfDay,
+                propertyChanged: (bindable, oldValue, newValue) => ((eSTimePicker)bindable).timePicker.Time = (TimeSpan)newValue);
 
         /// <summary>
         /// The TimePicker holds the value. The getter always reflects the last time the user
@@ -54,7 +56,7 @@ namespace AppTrainer.Elements.Inputs
             set
             {
                 this.timePicker.Time = value;
-                this.OnPropertyChanged(nameof(this.Time));
+                this.SetValue(TimeProperty, value);
             }
         }
 
