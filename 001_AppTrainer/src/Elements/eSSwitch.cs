@@ -12,25 +12,25 @@ namespace AppTrainer.Elements
         private SfSwitch switchButton;
 
         /// <summary>
-        /// Registered as "IsOn" with SfSwitch as declaring type; the IsOn property below reads and
-        /// writes the inner switch, not this bindable value.
+        /// Registered as "IsOn" with eSSwitch as declaring type; the IsOn property below reads and
+        /// writes this bindable value, which is kept in step with the inner switch.
         /// </summary>
         public static BindableProperty IsActiveProperty = BindableProperty.Create(
             propertyName: "IsOn",
             returnType: typeof(bool),
-            declaringType: typeof(SfSwitch),
+            declaringType: typeof(eSSwitch),
             defaultValue: false,
-            defaultBindingMode: BindingMode.TwoWay);
+            defaultBindingMode: BindingMode.TwoWay,
+            propertyChanged: (bindable, oldValue, newValue) => ((eSSwitch)bindable).switchButton.IsOn = (bool)newValue);
 
         public bool IsOn
         {
-            // IsOn on SfSwitch is nullable; Value throws if it is ever null, and indeterminate
-            // state is turned off below to keep it set.
-            get { return switchButton.IsOn.Value; }
+            // IsOn on SfSwitch is nullable; Value in the handler below throws if it is ever null,
+            // and indeterminate state is turned off below to keep it set.
+            get { return (bool)GetValue(IsActiveProperty); }
             set
             {
-                switchButton.IsOn = value;
-                OnPropertyChanged("IsOn");
+                SetValue(IsActiveProperty, value);
             }
         }
 
@@ -75,6 +75,14 @@ namespace AppTrainer.Elements
                 VisualType = VisualType.Default,
                 AllowIndeterminateState = false,
                 Margin = new Thickness(0,6,0,0),
+            };
+
+            switchButton.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == "IsOn")
+                {
+                    SetValue(IsActiveProperty, switchButton.IsOn.Value);
+                }
             };
 
             // On iOS the switch is shrunk to three quarters of its size.
