@@ -21,6 +21,7 @@ namespace AppTrainer.Pages.Appointment
         /// </summary>
         private async void ConfirmChangesAsync(bool directChange)
         {
+            IProgressDialog waitingDialog = null;
             try
             {
                 // Clearing the segment selection first means the same segment can be tapped again
@@ -28,7 +29,6 @@ namespace AppTrainer.Pages.Appointment
                 // reported.
                 segmentedControl.SelectedIndex = -1;
 
-                IProgressDialog waitingDialog;
                 ProgressDialogConfig waitingConfig;
 
                 // With directChange false the state is always set to pending and the participant
@@ -144,10 +144,12 @@ namespace AppTrainer.Pages.Appointment
             }
             catch(Exception ex)
             {
-                // Any exception, including a failed load after a successful state change, is only
-                // reported to App Center; the user sees no message and a progress dialog already
-                // shown is not hidden here.
+                // Any exception, including a failed load after a successful state change, is
+                // reported to App Center; a progress dialog already shown is hidden and the user
+                // sees the failure alert.
                 Crashes.TrackError(ex);
+                waitingDialog?.Hide();
+                ChangeFailed();
             }
         }
 
