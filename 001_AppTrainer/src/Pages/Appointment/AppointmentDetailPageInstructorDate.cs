@@ -260,9 +260,9 @@ namespace AppTrainer.Pages.Appointment
                     // The trailing " -" joins this line with the timespan label below, so the two
                     // lines read as one date range.
                     date.Text = _currentInstructorDate.From.ToString("dddd, dd. MMMM yyyy -");
-                    // The last day shown is the day before To. For example, From on Monday the 3rd
-                    // and To on Thursday the 6th reads "Monday, 03. … -" over "Wednesday, 05. …".
-                    timespan.Text = _currentInstructorDate.To.AddDays(-1).ToString("dddd, dd. MMMM yyyy");
+                    // The last day shown is the day of the last moment before To. For example, From
+                    // on Monday the 3rd and To at 00:00 on Thursday the 6th reads "Monday, 03. … -" over "Wednesday, 05. …".
+                    timespan.Text = _currentInstructorDate.To.AddTicks(-1).ToString("dddd, dd. MMMM yyyy");
                 }
             }
             else
