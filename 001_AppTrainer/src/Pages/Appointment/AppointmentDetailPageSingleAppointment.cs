@@ -177,8 +177,10 @@ namespace AppTrainer.Pages.Appointment
             }
             catch (Exception exception)
             {
-                // If an exception is thrown here, IsRefreshing may stay true.
+                // If an exception is thrown here, the spinner is stopped and the user is told.
                 Crashes.TrackError(exception);
+                pullToRefresh.IsRefreshing = false;
+                await DisplayAlert(AppResources.Hint, AppResources.date_not_available, AppResources.Ok);
             }
         }
         /// <summary>
