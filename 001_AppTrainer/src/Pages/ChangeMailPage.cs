@@ -514,8 +514,8 @@ namespace AppTrainer.Pages
 
 
         /// <summary>
-        /// Reports only the known server error types; any other exception, or one without a
-        /// matching inner exception, is dropped without a message. Failures while showing the alert
+        /// Reports the known server error types with specific messages; any other exception, or one
+        /// without a matching inner exception, is tracked and shown as an unknown error. Failures while showing the alert
         /// are sent to crash tracking instead of being rethrown from this async void method.
         /// </summary>
         private async void HandleException(Exception ex)
@@ -558,6 +558,9 @@ namespace AppTrainer.Pages
                         return;
                     }
                 }
+
+                Crashes.TrackError(ex);
+                await DisplayAlert(AppResources.Error, AppResources.ErrorUnknown, AppResources.Ok);
             }
             catch (Exception appEx)
             {
