@@ -512,11 +512,22 @@ namespace AppTrainer.Pages.Events
                     string formattedUri = facility.Internet;
                     formattedUri = formattedUri.Trim();
                     formattedUri = formattedUri.Replace(" ", "");
+                    if (!Uri.TryCreate(formattedUri, UriKind.Absolute, out _))
+                    {
+                        formattedUri = "http://" + formattedUri;
+                    }
 
                     TapGestureRecognizer tapGestureRecognizer = new TapGestureRecognizer();
                     tapGestureRecognizer.Tapped += (s, e) =>
                     {
-                        Launcher.OpenAsync(new Uri(formattedUri));
+                        try
+                        {
+                            Launcher.OpenAsync(new Uri(formattedUri));
+                        }
+                        catch (UriFormatException ex)
+                        {
+                            Crashes.TrackError(ex);
+                        }
                     };
                     internetLabel.GestureRecognizers.Add(tapGestureRecognizer);
                 }
