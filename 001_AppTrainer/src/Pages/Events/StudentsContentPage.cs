@@ -175,6 +175,7 @@ namespace AppTrainer.Pages.Events
         /// </summary>
         private async void ConfirmChangesAsync()
         {
+            IProgressDialog waitingDialog = null;
             try
             {
                 ProgressDialogConfig config = new ProgressDialogConfig()
@@ -183,7 +184,7 @@ namespace AppTrainer.Pages.Events
                            .SetAutoShow(false)
                            .SetMaskType(MaskType.Black);
 
-                IProgressDialog waitingDialog =
+                waitingDialog =
                     UserDialogs.Instance.Progress(config);
                 waitingDialog.Show();
 
@@ -244,8 +245,10 @@ namespace AppTrainer.Pages.Events
             }
             catch (System.Exception ex)
             {
-                // Exceptions are reported to App Center and not shown to the user.
+                // Exceptions are reported to App Center and the user sees the save error alert.
                 Crashes.TrackError(ex);
+                waitingDialog?.Hide();
+                await ChangeFailedAsync();
             }
         }
 
