@@ -768,14 +768,15 @@ namespace AppTrainer.Pages
                 if (args.IsComplete)
                 {
                     _contact = DataUiManager.Instance.Contact;
+                    var contact = _contact;
                     // The handler can be called from a background load, so the labels are set on
                     // the main thread.
                     Device.BeginInvokeOnMainThread(() =>
                     {
-                        if (DataUiManager.Instance.Contact != null)
+                        if (contact != null)
                         {
-                            labelName.Text = _contact.Displayname;
-                            labelMail.Text = _contact.Mail;
+                            labelName.Text = contact.Displayname;
+                            labelMail.Text = contact.Mail;
                             if (image.ImageSource == null)
                             {
                                 // With no photo, the avatar shows initials instead of an empty
@@ -977,9 +978,8 @@ namespace AppTrainer.Pages
                     await DataUiManager.Instance.LoadShowEventCodeOptionAsync(true);
                     await DataUiManager.Instance.LoadInstructorCategoryOptionAsync(true);
                 });
-                // The refresh applies only when Content is a CustomTabbedView. In this page
-                // Content is the navigation drawer.
-                var view = Content as CustomTabbedView;
+                // The refresh goes to the tabbed view hosted inside the navigation drawer.
+                var view = customTabbedView;
                 view?.RefreshCurrentView();
             }
             catch (Exception ex)
