@@ -269,7 +269,7 @@ namespace AppTrainer.Pages
 										.SetTitle("...")
 										.SetIsDeterministic(false)
 										.SetAutoShow(false)
-										.SetCancel(AppResources.cancel_download, this._downloadCancellationTokenSource.Cancel)
+										.SetCancel(AppResources.cancel_download, () => this._downloadCancellationTokenSource.Cancel())
 										.SetMaskType(MaskType.None);
 
 			this._loadingDialog = UserDialogs.Instance.Progress(progressDialogConfig);
@@ -417,13 +417,13 @@ namespace AppTrainer.Pages
 						// An empty path is taken to mean the download was cancelled or gave
 						// nothing. The token source is replaced because the dialog's Cancel button
 						// may have cancelled the old one, and a cancelled token would abort every
-						// later download at once. The dialog's cancel action is still bound to the
-						// first source's Cancel from the constructor.
+						// later download at once. The dialog's cancel action always cancels the
+						// current source.
 						this._downloadCancellationTokenSource = new CancellationTokenSource();
 					}
 
-					// The dialog is hidden only on the normal path. An exception thrown by the
-					// download or the viewer skips this and leaves the dialog on screen.
+					// The dialog is hidden here on the normal path, and in the catch below when
+					// the download or the viewer throws.
 					this._loadingDialog.Title = "";
 					this.ShowLoadingDialog(false);
 				}
@@ -431,6 +431,12 @@ namespace AppTrainer.Pages
 			catch (Exception ex)
 			{
 				Microsoft.AppCenter.Crashes.Crashes.TrackError(ex);
+				if (this._downloadCancellationTokenSource.IsCancellationRequested)
+				{
+					this._downloadCancellationTokenSource = new CancellationTokenSource();
+				}
+				this._loadingDialog.Title = "";
+				this.ShowLoadingDialog(false);
 			}
 		}
 
