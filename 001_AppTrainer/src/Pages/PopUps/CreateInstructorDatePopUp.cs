@@ -481,6 +481,21 @@ namespace AppTrainer.Pages.PopUps
                     LabelText = AppResources.until
                 };
                 repetitionEndDatePicker.PropertyChanged += RepetitionEndDatePicker_PropertyChanged;
+                // Keeps the repetition begin ≤ end in both directions, like the appointment pickers.
+                repetitionBeginDatePicker.PropertyChanged += (sender, e) =>
+                {
+                    if (e.PropertyName == eSDatePicker.DateProperty.PropertyName && repetitionBeginDatePicker.Date > repetitionEndDatePicker.Date)
+                    {
+                        repetitionEndDatePicker.Date = repetitionBeginDatePicker.Date;
+                    }
+                };
+                repetitionEndDatePicker.PropertyChanged += (sender, e) =>
+                {
+                    if (e.PropertyName == eSDatePicker.DateProperty.PropertyName && repetitionEndDatePicker.Date < repetitionBeginDatePicker.Date)
+                    {
+                        repetitionBeginDatePicker.Date = repetitionEndDatePicker.Date;
+                    }
+                };
                 repeatComboBox.ValueChanged += RepeatComboBox_ValueChanged;
                 repetitionComboBox.ValueChanged += RepetitionComboBox_ValueChanged;
 
@@ -683,6 +698,10 @@ namespace AppTrainer.Pages.PopUps
                 // Exceptions are reported to App Center Crashes here and not rethrown, since an
                 // async void method has no caller to catch them.
                 Microsoft.AppCenter.Crashes.Crashes.TrackError(ex);
+                saveButton.IsEnabled = true;
+                abortButton.IsEnabled = true;
+                waitingDialog?.Hide();
+                ChangeFailed();
             }
         }
         private void ChangeFailed()
