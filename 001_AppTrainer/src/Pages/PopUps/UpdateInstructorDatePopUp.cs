@@ -928,6 +928,10 @@ namespace AppTrainer.Pages.PopUps
             }
             catch (Exception ex)
             {
+                saveButton.IsEnabled = true;
+                abortButton.IsEnabled = true;
+
+                waitingDialog?.Hide();
                 Microsoft.AppCenter.Crashes.Crashes.TrackError(ex);
             }
         }
