@@ -1187,6 +1187,7 @@ Color.FromHex(App.AppConfiguration.AppStyle.DarkMode.StandardColors.Background.P
             catch (Exception e)
             {
                 Crashes.TrackError(e);
+                pullToRefresh.IsRefreshing = false;
             }
         }
     }
