@@ -195,15 +195,22 @@ namespace AppTrainer.Pages {
 					profileImageWaitingDialog.Hide();
 				}
 
-				var file = await CrossMedia.Current.TakePhotoAsync(new Plugin.Media.Abstractions.StoreCameraMediaOptions {
-					PhotoSize = Plugin.Media.Abstractions.PhotoSize.Full,
-					Directory = "ProfileImages",
-					Name = "ProfileImage.png",
-					SaveToAlbum = false,
-					DefaultCamera = CameraDevice.Rear,
-					CompressionQuality = 100,
-					AllowCropping = true
-				});
+				MediaFile file;
+				try {
+					file = await CrossMedia.Current.TakePhotoAsync(new Plugin.Media.Abstractions.StoreCameraMediaOptions {
+						PhotoSize = Plugin.Media.Abstractions.PhotoSize.Full,
+						Directory = "ProfileImages",
+						Name = "ProfileImage.png",
+						SaveToAlbum = false,
+						DefaultCamera = CameraDevice.Rear,
+						CompressionQuality = 100,
+						AllowCropping = true
+					});
+				}
+				catch (Exception) {
+					profileImageWaitingDialog.Hide();
+					throw;
+				}
 
 				if (isIOS) {
 					profileImageWaitingDialog.Show();
