@@ -149,11 +149,12 @@ namespace AppTrainer.Pages
         }
 
         /// <summary>
-        /// Raised on each layout pass, so this reloads without forcing an update. The data layer is
+        /// Handles the first layout pass only, loading without forcing an update. The data layer is
         /// given the chance to answer from its cache.
         /// </summary>
         private async void UnconfirmedEventsView_LayoutChanged(object sender, EventArgs e)
         {
+            LayoutChanged -= UnconfirmedEventsView_LayoutChanged;
             try
             {
                 await Refresh(false);
@@ -352,7 +353,7 @@ namespace AppTrainer.Pages
 
                 // Counts whole months from start to end. If end is in month 6 and start has moved
                 // back to month 3 of the same year, this gives 12 * 0 + 3 = 3.
-                int monthsBetween = 12 * (end.Year - start.Year) + Math.Abs(start.Month - end.Month);
+                int monthsBetween = 12 * (end.Year - start.Year) + end.Month - start.Month;
                 // Loading stops only when this page added no events and the loaded span exceeds
                 // maxRange weeks. The span is start plus monthsBetween months, compared with start
                 // plus maxRange * 7 days. For example, with maxRange 26 the limit is 182 days. A
