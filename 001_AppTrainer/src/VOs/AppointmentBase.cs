@@ -483,11 +483,18 @@ namespace AppTrainer.VOs
         }
 
         /// <summary>
-        /// The hash comes from the base class and does not use the fields compared in Equals.
+        /// The hash uses the times in UTC, Description and Key, which Equals also compares.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            unchecked
+            {
+                int hash = From.ToUniversalTime().GetHashCode();
+                hash = (hash * 397) ^ To.ToUniversalTime().GetHashCode();
+                hash = (hash * 397) ^ (Description != null ? Description.GetHashCode() : 0);
+                hash = (hash * 397) ^ Key.GetHashCode();
+                return hash;
+            }
         }
 
         public override string ToString()
