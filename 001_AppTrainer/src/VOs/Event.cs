@@ -271,11 +271,22 @@ namespace AppTrainer.VOs
         }
 
         /// <summary>
-        /// The hash ignores the compared fields.
+        /// The hash is built from the compared fields.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            unchecked
+            {
+                var hash = 17;
+                hash = hash * 31 + this.From.ToUniversalTime().GetHashCode();
+                hash = hash * 31 + this.To.ToUniversalTime().GetHashCode();
+                hash = hash * 31 + (this.Description?.GetHashCode() ?? 0);
+                hash = hash * 31 + ((this.Key as object)?.GetHashCode() ?? 0);
+                hash = hash * 31 + this.NoteAvailable.GetHashCode();
+                hash = hash * 31 + (this.NoteLecturer?.GetHashCode() ?? 0);
+                hash = hash * 31 + (this.RoomDescription?.GetHashCode() ?? 0);
+                return hash;
+            }
         }
 
         public override string ToString()
