@@ -59,9 +59,9 @@ namespace AppTrainer.VOs
         {
             get
             {
-                // inSeries.Value throws when inSeries is null, so the single-date check below is
-                // only reached for a non-null value other than 1.
-                if (inSeries.Value == 1) return true;
+                // A null inSeries counts as not 1, so the single-date check below is reached for
+                // any value other than 1.
+                if (inSeries == 1) return true;
                 else
                 {
                     // A single appointment still counts as a series when it spans different
@@ -293,15 +293,13 @@ namespace AppTrainer.VOs
             if (ReferenceEquals(this, obj)) return true;
             if (obj.GetType() != GetType()) return false;
 
-            // obj is an InstructorDate here, so "as Event" only reaches this overload if
-            // InstructorDate is an Event; otherwise it resolves elsewhere.
-            return Equals(obj as Event);
+            // obj is an InstructorDate here, so the typed overload is used.
+            return Equals(obj as InstructorDate);
         }
 
         public override int GetHashCode()
         {
-            // Hash stays reference-based, so equal instances can hash differently in dictionaries
-            // and sets.
+            // The base hash uses From, To, Description and Key, which Equals also compares.
             return base.GetHashCode();
         }
 
