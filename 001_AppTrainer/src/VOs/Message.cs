@@ -191,11 +191,11 @@ namespace AppTrainer.VOs
         }
 
         /// <summary>
-        /// Reference-based hash, so two equal messages may still hash differently.
+        /// Hash is based on the key, so equal messages hash alike.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return Key != null ? Key.GetHashCode() : 0;
         }
 
         public override string ToString()
