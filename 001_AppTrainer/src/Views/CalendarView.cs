@@ -301,15 +301,15 @@ namespace AppTrainer.Views
                         rightIcon.Margin = new Thickness(0, 23, 50, 0);
                     }
 
-                    // Here the agenda is sized from HeightRequest, which this branch never sets,
-                    // so it uses whatever value the calendar already holds.
+                    // Here the agenda is sized from the page height, since this branch never sets
+                    // HeightRequest.
                     if (Application.Current.MainPage.Height > 800)
                     {
-                        calendar.AgendaViewHeight = 0.4 * calendar.HeightRequest;
+                        calendar.AgendaViewHeight = 0.4 * Application.Current.MainPage.Height;
                     }
                     else
                     {
-                        calendar.AgendaViewHeight = 0.5 * calendar.HeightRequest;
+                        calendar.AgendaViewHeight = 0.5 * Application.Current.MainPage.Height;
                     }
 
                     if (Device.Idiom == TargetIdiom.Desktop)
