@@ -981,8 +981,8 @@ namespace AppTrainer.Views
 
 		/// <summary>
 		/// This handler is async void, so exceptions are caught here and reported to App Center
-		/// instead of surfacing on the UI thread. IsRefreshing is set back to false only after
-		/// LoadData completes without throwing.
+		/// instead of surfacing on the UI thread. IsRefreshing is set back to false once LoadData
+		/// finishes, whether or not it throws.
 		/// </summary>
 		private async void PullToRefresh_Refreshing(object sender, EventArgs args)
 		{
@@ -990,11 +990,14 @@ namespace AppTrainer.Views
 			{
 				pullToRefresh.IsRefreshing = true;
 				await LoadData(true);
-				pullToRefresh.IsRefreshing = false;
 			}
 			catch (Exception e)
 			{
 				Crashes.TrackError(e);
+			}
+			finally
+			{
+				pullToRefresh.IsRefreshing = false;
 			}
 		}
 
