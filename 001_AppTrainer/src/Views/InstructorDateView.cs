@@ -422,10 +422,10 @@ namespace AppTrainer.Views
                 }
 
                 loadFirstTime = false;
-                var monthDifference = 12 * (end.Year - start.Year) + Math.Abs(start.Month - end.Month);
+                var monthDifference = 12 * (end.Year - start.Year) + (end.Month - start.Month);
                 // More months are offered while the last load added items, or while the loaded
                 // span is still inside maxRange weeks from start. Example: start 1 Jan 2024, end
-                // 27 Feb 2026 gives 12 * 2 + |1 - 2| = 25 months, and that is compared with start
+                // 27 Feb 2026 gives 12 * 2 + (2 - 1) = 25 months, and that is compared with start
                 // plus maxRange * 7 days.
                 loadMore = countBefore != instructorDates.Count() || DateTime.Compare(start.AddMonths(monthDifference), start.AddDays(maxRange * 7)) <= 0;
                 listView.IsBusy = false;
