@@ -16,6 +16,8 @@ namespace AppTrainer.Core.DataControllerCore
 
         private bool _isRefreshingAuthToken;
 
+        private readonly object _refreshLock = new object();
+
         private bool _freshUserRequested;
 
         private const string AuthTokensCacheKey = "21B54921-20A4-4963-7777-BBCAFCF28847";
@@ -246,15 +248,22 @@ namespace AppTrainer.Core.DataControllerCore
             if (string.IsNullOrEmpty(refreshToken))
                 return string.Empty;
 
-            try
+            // The flag admits only one caller to the refresh request. It is checked and set under
+            // a lock, so only one thread can start a refresh at a time.
+            var ownsRefresh = false;
+            lock (this._refreshLock)
             {
-                // The flag admits only one caller to the refresh request. It is a plain bool with
-                // no lock, so two threads that check it at the same moment can both start a
-                // refresh.
                 if (this._isRefreshingAuthToken == false)
                 {
                     this._isRefreshingAuthToken = true;
+                    ownsRefresh = true;
+                }
+            }
 
+            try
+            {
+                if (ownsRefresh)
+                {
                     // The refresh token read earlier is sent as is, and the in-memory tokens are
                     // replaced only when the server returns new ones.
                     var newAuthTokens = await DataManagerCore.Instance.EsWSManager.RefreshAuthTokenAsync(refreshToken).ConfigureAwait(false);
@@ -283,10 +292,11 @@ namespace AppTrainer.Core.DataControllerCore
             }
             finally
             {
-                // This runs in every branch, including the waiting one, so a waiting caller also
-                // clears the flag, and later callers may then start a new refresh before the first
-                // one ends.
-                this._isRefreshingAuthToken = false;
+                // Only the caller that started the refresh clears the flag, once its refresh ends.
+                if (ownsRefresh)
+                {
+                    this._isRefreshingAuthToken = false;
+                }
             }
 
             // This is reached only when the refresh call returns null.
