@@ -416,8 +416,9 @@ namespace AppTrainer.Views
             }
             catch (Exception ex)
             {
-                // If the refresh throws, IsRefreshing stays true because the reset is skipped.
+                // If the refresh throws, the spinner is stopped here.
                 Crashes.TrackError(ex);
+                pullToRefresh.IsRefreshing = false;
             }
 
         }

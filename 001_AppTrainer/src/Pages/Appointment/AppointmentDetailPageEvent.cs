@@ -398,7 +398,7 @@ namespace AppTrainer.Pages.Appointment
             {
 
                 // The spinner is also set on a manual Refresh call, not only by the pull gesture.
-                // If SetContent or LoadEvent throws, the catch below does not reset IsRefreshing.
+                // If SetContent or LoadEvent throws, the catch below resets IsRefreshing.
                 pullToRefresh.IsRefreshing = true;
 
                 // LoadEvent reports success through its return value and hands the fetched event
@@ -428,6 +428,7 @@ namespace AppTrainer.Pages.Appointment
             catch(Exception ex)
             {
                 Crashes.TrackError(ex);
+                pullToRefresh.IsRefreshing = false;
             }
 
         }

@@ -251,6 +251,7 @@ namespace AppTrainer.Pages.Appointment
             catch (Exception ex)
             {
                 Crashes.TrackError(ex);
+                pullToRefresh.IsRefreshing = false;
             }
         }
 
