@@ -534,8 +534,8 @@ namespace AppTrainer.Pages
         /// <summary>
         /// Maps known service exceptions to alerts: IgnoreException and null are silent; a wrapped
         /// HttpRequestException shows code 1009 for a 500 response and 1010 otherwise; an
-        /// esWsCallException with an inner exception shows a generic error. Other exceptions show
-        /// nothing.
+        /// esWsCallException with an inner exception shows a generic error. Other exceptions are
+        /// tracked and shown as an unknown error.
         /// </summary>
         private async void HandleException(Exception ex)
         {
@@ -577,6 +577,11 @@ namespace AppTrainer.Pages
                     {
                         await DisplayAlert(AppResources.Error, AppResources.ErrorUnknown, AppResources.Ok);
                     }
+                }
+                else
+                {
+                    Crashes.TrackError(ex);
+                    await DisplayAlert(AppResources.Error, AppResources.ErrorUnknown, AppResources.Ok);
                 }
             }
             catch (Exception e)
