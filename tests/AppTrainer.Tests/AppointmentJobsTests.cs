@@ -174,6 +174,11 @@ namespace AppTrainer.Tests
             screen.Tap("button: Save");
             Assert.Equal(3, talk.EventStatus);
             Assert.True(screen.Shows("label: Canceled"), screen.ToString());
+            // With the connection lost, a change is refused with a message, and the page is usable again.
+            System.Threading.Tasks.Task.Run(() => phone.Server.StopAsync()).GetAwaiter().GetResult();
+            screen.Tap("button: Confirmed");
+            screen.Tap("button: Save");
+            Assert.True(screen.Shows("The state could not be changed."), screen.ToString());
         }
 
         [Fact]
@@ -207,6 +212,14 @@ namespace AppTrainer.Tests
             Assert.True(screen.Shows("title: Details"), screen.ToString());
             System.Threading.Thread.Sleep(1000); // the lists' reloads after the state change end before the server stops
             screen.WaitIdle();
+            // With the connection lost, saving tells so and leaves the list open with the edit.
+            screen.Tap("button: ");
+            screen.Tap("button: Save");
+            screen.Back();
+            System.Threading.Tasks.Task.Run(() => phone.Server.StopAsync()).GetAwaiter().GetResult();
+            screen.Tap(screen.Find("Greta Lang").Number + 1);
+            screen.Tap("button: Save");
+            Assert.True(screen.Shows("The changes could not be saved."), screen.ToString());
         }
 
         [Fact]
@@ -266,6 +279,7 @@ namespace AppTrainer.Tests
         public void SingleAppointmentShowsItsStudentsAndItsFacilityOpensPhoneMailAndWeb()
         {
             using var phone = new Phone();
+            phone.Store.Facilities.First(f => f.City == "Salzburg").Homepage = "clinic.example.org";
             var screen = phone.SignIn("trainer");
             screen.Tap("Practice visit");
             Assert.True(screen.Shows("label: Office 12"), screen.ToString());
@@ -277,6 +291,20 @@ namespace AppTrainer.Tests
             screen.Tap("https://care-home.example.org");
             var opened = Xamarin.Essentials.Launcher.Opened.TakeLast(3).Select(u => u.ToString()).ToArray();
             Assert.Equal(new[] { "tel:+437321234", "mailto:office@care-home.example.org", "https://care-home.example.org/" }, opened);
+            // A web address stored without its scheme opens over http.
+            screen.Back();
+            screen.Back();
+            screen.Tap("button: File: menu_white");
+            screen.Tap("tap: Calendar");
+            var interview = DateTime.Today.AddDays(-2);
+            if (interview.Month != DateTime.Today.Month)
+                Month(screen, -1);
+            screen.Tap("tap: " + interview.Day + " |");
+            screen.Tap("Final interview");
+            screen.Tap("Area | Clinic Salzburg");
+            Assert.True(Eventually(screen, "tap: clinic.example.org"), screen.ToString());
+            screen.Tap("tap: clinic.example.org");
+            Assert.Equal("http://clinic.example.org/", Xamarin.Essentials.Launcher.Opened.Last().ToString());
         }
 
         /// <summary>Waits up to 5 s for the text, for data that arrives through a subscription the screen cannot wait for.</summary>
