@@ -281,7 +281,7 @@ namespace AppTrainer.VOs
                 hash = hash * 31 + this.From.ToUniversalTime().GetHashCode();
                 hash = hash * 31 + this.To.ToUniversalTime().GetHashCode();
                 hash = hash * 31 + (this.Description?.GetHashCode() ?? 0);
-                hash = hash * 31 + ((this.Key as object)?.GetHashCode() ?? 0);
+                hash = hash * 31 + this.Key.GetHashCode();
                 hash = hash * 31 + this.NoteAvailable.GetHashCode();
                 hash = hash * 31 + (this.NoteLecturer?.GetHashCode() ?? 0);
                 hash = hash * 31 + (this.RoomDescription?.GetHashCode() ?? 0);
