@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reactive.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Akavache;
 using AppTrainer.DataController;
 using AppTrainer.VOs;
 using Xunit;
@@ -78,6 +79,31 @@ namespace AppTrainer.Tests
 
             Assert.True(Run(() => DM.DeleteInstructorDateAsync(updated.Key)));
             Assert.Null(Find("Exam day"));
+        }
+
+        [Fact]
+        public void ChangeLogJudgesAStoredAppointmentDeletedOnlyByDataFetchedAfterIt()
+        {
+            using var phone = new Phone();
+            phone.SignIn("trainer").WaitIdle();
+            string from = Range(0), to = Range(10), day = DateTime.Today.AddDays(3).ToString("yyyy-MM-dd");
+            IEnumerable<AppointmentBase> Calendar() => Run(async () => await await DM.GetCalendarAppointments(from, to, true));
+            int Deletions(Guid key) => Run(async () => await BlobCache.UserAccount.GetAllObjects<UserLogEntry>())
+                .Count(e => e.RelatedKey == key && e.Action == UserLogEntryAction.Deleted);
+
+            // The dashboard's copy, fetched before the date is made; a calendar push then stores the date.
+            var earlier = Calendar();
+            Assert.True(Run(() => DM.CreateInstructorDateAsync(new Dictionary<string, string> { ["reason"] = "Staff party", ["startSingleDate"] = day, ["endSingleDate"] = day })));
+            var later = Calendar();
+            Run(() => DM.CheckPersistAppointmentLog(later, from, to, true));
+            var party = later.First(a => a.Description == "Staff party");
+
+            Run(() => DM.CheckPersistAppointmentLog(earlier, from, to));
+            Assert.Equal(0, Deletions(party.Key));
+
+            Assert.True(Run(() => DM.DeleteInstructorDateAsync(party.Key)));
+            Run(() => DM.CheckPersistAppointmentLog(Calendar(), from, to));
+            Assert.Equal(1, Deletions(party.Key));
         }
     }
 }

@@ -956,6 +956,10 @@ namespace AppTrainer.DataController
                     {
                         if (remoteData?.Where(remoteEntry => remoteEntry.Key == local.Appointment.Key).FirstOrDefault() == null)
                         {
+                            //vor der gespeicherten Kopie abgerufen
+                            if (remoteData.Any(remoteEntry => remoteEntry.Fetched < local.Appointment.Fetched))
+                                continue;
+
                             // remoteMin and remoteMax are worked out but not read afterwards; the
                             // range test uses dateFrom and dateTo.
                             DateTime remoteMin = DateTime.MaxValue;
