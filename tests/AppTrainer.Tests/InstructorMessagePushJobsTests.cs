@@ -41,7 +41,7 @@ namespace AppTrainer.Tests
             screen.Tap("button: New instructor date");
             screen.Type("editor: (Reason)", "Course prep");
             screen.Type("picker: never", "weekly");
-            screen.Type("picker: Sunday", "Tuesday");
+            screen.Type("picker: " + DateTime.Today.DayOfWeek, "Tuesday"); // it starts on the begin date's (today's) weekday
             screen.Type(6, "09:00");
             screen.Type(8, "10:00");
             var first = DateTime.Today.AddDays(21);
