@@ -431,7 +431,7 @@ namespace AppTrainer.Core.DataControllerCore
             }
 
 
-            return this._authUser;
+            return null;
         }
     }
 }

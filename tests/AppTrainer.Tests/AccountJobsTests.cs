@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using AppTrainer.Localization;
 using Xamarin.Essentials;
 using Xamarin.Forms.Internals;
@@ -63,6 +64,7 @@ namespace AppTrainer.Tests
             phone.SignIn("trainer", rememberMe: true);
             Assert.Equal("trainer", SecureStorage.GetAsync("appTrainerPassword").Result);
             Thread.Sleep(1500);
+            Assert.Null(DataController.DataManagerComp.Instance.EsAuthManager.GetAuthUserAsync().Result); // not the user held from before
             phone.Start();
             Assert.True(phone.Screen.Shows("label: Dashboard"), phone.Screen.ToString());
 
@@ -91,6 +93,11 @@ namespace AppTrainer.Tests
             phone.Screen.Tap("button: File: menu_white");
             Assert.True(phone.Screen.Shows("Dieter Adler"), phone.Screen.ToString());
             Assert.False(phone.Screen.Shows("Anna Berger") || phone.Screen.Shows("Practice visit"), phone.Screen.ToString());
+
+            Task.Run(() => phone.Server.StopAsync()).GetAwaiter().GetResult(); // offline: the deregistration fails
+            phone.Screen.Tap("tap: Logout");
+            phone.Screen.Answer(AppResources.Ok);
+            Assert.True(phone.Screen.Shows("button: Login"), phone.Screen.ToString());
         }
 
         [Fact]

@@ -922,7 +922,16 @@ namespace AppTrainer.Pages
                     // The push token is read before sign-out so the device can be deregistered. If
                     // the token is missing or the read fails, an empty string is sent instead.
                     var token = await BlobCache.UserAccount.GetObject<string>("trainer_push_token").Catch(Observable.Return(string.Empty));
-                    await uiManager.SendPushDeregistration(token).ConfigureAwait(false);
+                    try
+                    {
+                        await uiManager.SendPushDeregistration(token).ConfigureAwait(false);
+                    }
+                    catch (Exception ex)
+                    {
+                        // A failed deregistration, for example while offline, does not stop the
+                        // sign-out.
+                        Crashes.TrackError(ex);
+                    }
 
                     // After these ConfigureAwait(false) calls the code may run off the UI thread.
                     // That is why the switch to the login page is posted to the main thread.

@@ -1249,13 +1249,13 @@ namespace AppTrainer.Views
 
                     // When registration or deregistration fails, the switch is forced off. Setting
                     // IsOn to false re-enters this handler and sends a deregistration, and the
-                    // branch that follows then calls RegisterRemote on the switch that is now off.
+                    // branch that follows sends one again for the switch that is now off.
                     // Changes to this block need care so the two requests do not undo each other.
                     if (!result)
                     {
                         pushRegistrationSwitch.IsOn = false;
                         
-                        if (!pushRegistrationSwitch.IsOn)
+                        if (pushRegistrationSwitch.IsOn)
                             await RegisterRemote();
                         else
                             await DeregisterRemote();
